@@ -1,0 +1,57 @@
+using System.Data.SqlClient;
+using System.IO;
+using Xunit;
+
+namespace TMDatabasePCLib.Tests
+{
+    public class SettingsAndConnectionTests
+    {
+        [Fact]
+        public void ConnectionStringsTakeTheServerFromTheSettingsFile()
+        {
+            using (TempAppData appData = new TempAppData())
+            {
+                File.WriteAllText(Path.Combine(appData.Folder, "TM6Common.xml"),
+                    "<TM6Common><SqlServer>srv7\\INST</SqlServer></TM6Common>");
+
+                // the constructor rereads the settings
+                new DatabasePCConnection().Dispose();
+
+                Assert.Equal("srv7\\INST", DatabasePCConnection.ServerDBSource);
+                SqlConnectionStringBuilder server = new SqlConnectionStringBuilder(DatabasePCConnection.ServerConnectionString);
+                Assert.Equal("srv7\\INST", server.DataSource);
+                Assert.Equal("TmwIPTerm", server.InitialCatalog);
+                Assert.Equal("timemaster", server.UserID);
+                SqlConnectionStringBuilder master = new SqlConnectionStringBuilder(DatabasePCConnection.MasterDatabaseConnectionString);
+                Assert.True(master.IntegratedSecurity);
+                Assert.Equal("master", master.InitialCatalog);
+            }
+        }
+
+        [Fact]
+        public void MissingOrCorruptSettingsFileMeansLocalhost()
+        {
+            using (TempAppData appData = new TempAppData())
+            {
+                DatabasePCConnection.RefreshServerDBSource();
+                Assert.Equal("localhost", DatabasePCConnection.ServerDBSource);
+
+                File.WriteAllText(Path.Combine(appData.Folder, "TM6Common.xml"), "<TM6Common><SqlServer>");
+                DatabasePCConnection.RefreshServerDBSource();
+                Assert.Equal("localhost", DatabasePCConnection.ServerDBSource);
+            }
+        }
+
+        [Fact]
+        public void OtherConstructorsTargetTheGivenServer()
+        {
+            DatabasePCConnection named = new DatabasePCConnection("OtherDb", "TimeMaster", "host9");
+            Assert.Equal("host9", named.ServerConn.DataSource);
+            Assert.Equal("OtherDb", named.ServerConn.Database);
+
+            DatabasePCConnection express = new DatabasePCConnection("srv", "1433");
+            Assert.Equal("srv\\SQLEXPRESS,1433", express.ServerConn.DataSource);
+            Assert.Equal("TmwIPTerm", express.ServerConn.Database);
+        }
+    }
+}
