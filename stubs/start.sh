@@ -99,9 +99,10 @@ fi
 # --- the SQL Server stand-in ------------------------------------------------------------------
 log "building the SQL Server stand-in"
 dotnet build "$HERE/SqlServer" -c Release -o "$STATE/bin" -v q -nologo >/dev/null
-if [ -f "$STATE/sqlserver.pid" ] && kill -0 "$(cat "$STATE/sqlserver.pid")" 2>/dev/null; then
-    kill "$(cat "$STATE/sqlserver.pid")"
-    while kill -0 "$(cat "$STATE/sqlserver.pid")" 2>/dev/null; do sleep 0.1; done
+old="$(cat "$STATE/sqlserver.pid" 2>/dev/null || true)"
+if [ -n "$old" ] && grep -qs SqlServer.dll "/proc/$old/cmdline"; then
+    kill "$old"
+    while kill -0 "$old" 2>/dev/null; do sleep 0.1; done
 fi
 nohup dotnet "$STATE/bin/SqlServer.dll" --pg "Host=$PG_SOCKET;Port=$PG_PORT;Username=postgres" \
     --data "$STATE/data" --pgbin "$PGBIN" > "$STATE/sqlserver.log" 2>&1 &

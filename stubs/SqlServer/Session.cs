@@ -433,11 +433,14 @@ sealed class Session
                     var columns = Describe(reader, localCase);
                     WriteMetadata(w, columns);
                     long rows = 0;
+                    var row = new TdsWriter();
                     if (!fmtOnly)
                         while (reader.Read())
                         {
-                            w.Byte(0xD1);
-                            for (int i = 0; i < columns.Count; i++) columns[i].WriteValue(w, reader.GetValue(i));
+                            row.Clear();
+                            row.Byte(0xD1);
+                            for (int i = 0; i < columns.Count; i++) columns[i].WriteValue(row, reader.GetValue(i));
+                            w.Bytes(row.ToArray());
                             rows++;
                         }
                     w.Done(doneToken, (ushort)(DoneStatus.More | (noCount ? 0 : DoneStatus.Count)), 0xC1, rows);
@@ -478,7 +481,8 @@ sealed class Session
         {
             var type = c.PostgresType;
             while (type is Npgsql.PostgresTypes.PostgresDomainType domain) type = domain.BaseType;
-            var info = ColumnInfo.FromPostgres(Translator.RestoreCase(c.ColumnName, localCase), type?.InternalName ?? "text", c.ColumnSize);
+            string name = c.ColumnName == "?column?" ? "" : Translator.RestoreCase(c.ColumnName, localCase);
+            var info = ColumnInfo.FromPostgres(name, type?.InternalName ?? "text", c.ColumnSize);
             if (browse)
             {
                 info.Nullable = c.AllowDBNull ?? true;

@@ -92,7 +92,7 @@ sealed class ColumnInfo
                 break;
             case WireType.Date:
                 if (isNull) { w.Byte(0); break; }
-                int d = (int)(((DateTime)value).Date - DateTime.MinValue).TotalDays;
+                int d = value is DateOnly date ? date.DayNumber : (int)(((DateTime)value).Date - DateTime.MinValue).TotalDays;
                 w.Byte(3); w.Byte((byte)d); w.Byte((byte)(d >> 8)); w.Byte((byte)(d >> 16));
                 break;
             case WireType.NVarChar:
