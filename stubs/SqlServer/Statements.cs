@@ -182,7 +182,7 @@ static class Procedures
         {
             case "sp_addrolemember":
             {
-                string role = Convert.ToString(Arg(0)), member = Convert.ToString(Arg(1));
+                string role = (Arg(0) as string), member = (Arg(1) as string);
                 if (!"db_owner".Equals(role, StringComparison.OrdinalIgnoreCase))
                     throw new TdsException(15014, $"The role '{role}' does not exist in the current database.");
                 if (Statements.Execute(session, "UPDATE sys.tds_users SET is_db_owner = true WHERE name = $1::citext", member) == 0)
@@ -191,8 +191,8 @@ static class Procedures
             }
             case "sp_change_users_login":
             {
-                string action = Convert.ToString(Arg(0))?.Trim(), user = Convert.ToString(Arg(1));
-                string login = (Convert.ToString(Arg(2)) ?? user)?.ToLowerInvariant();
+                string action = (Arg(0) as string)?.Trim(), user = (Arg(1) as string);
+                string login = ((Arg(2) as string) ?? user)?.ToLowerInvariant();
                 bool autoFix = "Auto_Fix".Equals(action, StringComparison.OrdinalIgnoreCase);
                 if (!autoFix && !"Update_One".Equals(action, StringComparison.OrdinalIgnoreCase))
                     throw new TdsException(15286, $"Terminating this procedure. The Action '{action}' is incorrect.");
