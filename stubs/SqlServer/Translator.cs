@@ -388,7 +388,7 @@ static class Translator
             "PERFORM set_config(" + Literal(flag) + ", 'off', true);\nRETURN NULL;\n");
         var result = new List<string>
         {
-            "CREATE FUNCTION " + function + "() RETURNS trigger LANGUAGE plpgsql SET search_path = " +
+            "CREATE OR REPLACE FUNCTION " + function + "() RETURNS trigger LANGUAGE plpgsql SET search_path = " +
             Name(schema) + ", sys, public AS $tds$\n" + body + "$tds$"
         };
         foreach (var e in events)
