@@ -239,42 +239,51 @@ sealed class Session
         if (name != null && (name.StartsWith("sys.") || name.StartsWith("dbo."))) name = name.Substring(4);
         var returnValues = new List<(int ordinal, RpcParameter parameter, int value)>();
         bool ok;
-        switch (procId != 0 ? procId.ToString() : name)
+        // SET options inside dynamic SQL last until it ends, as in SQL Server
+        var options = (fmtOnly, browse, noCount);
+        try
         {
-            case "10": case "sp_executesql":
-                ok = ExecuteBatch((string)p[0].ValueOrNull ?? "", Named(p, 2), w, DoneStatus.DoneInProc);
-                break;
-            case "13": case "sp_prepexec":
+            switch (procId != 0 ? procId.ToString() : name)
             {
-                int handle = Interlocked.Increment(ref nextHandle);
-                var named = Named(p, 3);
-                prepared[handle] = ((string)p[2].ValueOrNull, named);
-                returnValues.Add((0, p[0], handle));
-                ok = ExecuteBatch((string)p[2].ValueOrNull, named, w, DoneStatus.DoneInProc);
-                break;
+                case "10": case "sp_executesql":
+                    ok = ExecuteBatch((string)p[0].ValueOrNull ?? "", Named(p, 2), w, DoneStatus.DoneInProc);
+                    break;
+                case "13": case "sp_prepexec":
+                {
+                    int handle = Interlocked.Increment(ref nextHandle);
+                    var named = Named(p, 3);
+                    prepared[handle] = ((string)p[2].ValueOrNull, named);
+                    returnValues.Add((0, p[0], handle));
+                    ok = ExecuteBatch((string)p[2].ValueOrNull, named, w, DoneStatus.DoneInProc);
+                    break;
+                }
+                case "11": case "sp_prepare":
+                {
+                    int handle = Interlocked.Increment(ref nextHandle);
+                    prepared[handle] = ((string)p[2].ValueOrNull, new Dictionary<string, RpcParameter>());
+                    returnValues.Add((0, p[0], handle));
+                    ok = true;
+                    break;
+                }
+                case "12": case "sp_execute":
+                {
+                    if (!prepared.TryGetValue(Convert.ToInt32(p[0].ValueOrNull), out var statement))
+                        throw new TdsException(8179, $"Could not find prepared statement with handle {p[0].ValueOrNull}.");
+                    ok = ExecuteBatch(statement.sql, Named(p, 1), w, DoneStatus.DoneInProc);
+                    break;
+                }
+                case "15": case "sp_unprepare":
+                    prepared.Remove(Convert.ToInt32(p[0].ValueOrNull));
+                    ok = true;
+                    break;
+                default:
+                    ok = Procedures.Run(this, name, p.Select(x => x.ValueOrNull).ToList(), w);
+                    break;
             }
-            case "11": case "sp_prepare":
-            {
-                int handle = Interlocked.Increment(ref nextHandle);
-                prepared[handle] = ((string)p[2].ValueOrNull, new Dictionary<string, RpcParameter>());
-                returnValues.Add((0, p[0], handle));
-                ok = true;
-                break;
-            }
-            case "12": case "sp_execute":
-            {
-                if (!prepared.TryGetValue(Convert.ToInt32(p[0].ValueOrNull), out var statement))
-                    throw new TdsException(8179, $"Could not find prepared statement with handle {p[0].ValueOrNull}.");
-                ok = ExecuteBatch(statement.sql, Named(p, 1), w, DoneStatus.DoneInProc);
-                break;
-            }
-            case "15": case "sp_unprepare":
-                prepared.Remove(Convert.ToInt32(p[0].ValueOrNull));
-                ok = true;
-                break;
-            default:
-                ok = Procedures.Run(this, name, p.Select(x => x.ValueOrNull).ToList(), w);
-                break;
+        }
+        finally
+        {
+            (fmtOnly, browse, noCount) = options;
         }
         if (!ok) return false;
         w.Byte(0x79); w.Int32(0);
