@@ -1,3 +1,4 @@
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using Xunit;
@@ -52,6 +53,29 @@ namespace TMDatabasePCLib.Tests
             DatabasePCConnection express = new DatabasePCConnection("srv", "1433");
             Assert.Equal("srv\\SQLEXPRESS,1433", express.ServerConn.DataSource);
             Assert.Equal("TmwIPTerm", express.ServerConn.Database);
+        }
+
+        [Fact]
+        public void ConnectionIsOpenedKeptAndClosed()
+        {
+            Server.NewTmwIPTerm();
+            DatabasePCConnection connection = new DatabasePCConnection();
+
+            connection.OpenServerConnection();
+            connection.OpenServerConnection();
+            Assert.Equal(ConnectionState.Open, connection.ServerConn.State);
+            connection.KeepServerConnectionOpen = true;
+            Assert.Equal(ConnectionState.Open, connection.ServerConn.State);
+            connection.KeepServerConnectionOpen = false;
+            Assert.Equal(ConnectionState.Closed, connection.ServerConn.State);
+
+            // a connection opened elsewhere is left open
+            connection.ServerConn.Open();
+            connection.CloseServerConnection();
+            Assert.Equal(ConnectionState.Open, connection.ServerConn.State);
+            connection.OpenServerConnection();
+            connection.Dispose();
+            Assert.Equal(ConnectionState.Closed, connection.ServerConn.State);
         }
     }
 }
