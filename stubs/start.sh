@@ -72,11 +72,11 @@ if [ ! -f "$STATE/krb5kdc/principal" ]; then
     done
     kadmin.local -q "ktadd -k $STATE/krb5kdc/client.keytab tmdbadmin@$REALM" >/dev/null
 fi
-if ! pgrep -x krb5kdc >/dev/null; then
-    log "starting the KDC"
-    krb5kdc
-fi
 for i in $(seq 1 50); do
+    if ! pgrep -x krb5kdc >/dev/null; then
+        log "starting the KDC"
+        krb5kdc
+    fi
     kinit -k -t "$STATE/krb5kdc/client.keytab" "tmdbadmin@$REALM" 2>/dev/null && break
     sleep 0.2
 done
