@@ -219,7 +219,8 @@ static class Translator
             string lower = t.Text.ToLowerInvariant();
             if (lower == t.Text && t.Kind == TokKind.Word) continue;
             local?.TryAdd(lower, t.Text);
-            if (global) KnownCase[lower] = t.Text;
+            // keywords are written in capitals; names are not learned from them
+            if (global && t.Text != t.Text.ToUpperInvariant()) KnownCase[lower] = t.Text;
         }
     }
 
