@@ -1,7 +1,6 @@
 // Part of the SQL Server stand-in (see Program.cs): one client connection, from PRELOGIN to its last request.
 using System.Buffers.Binary;
 using System.Data;
-using System.Diagnostics;
 using System.Net.Sockets;
 using System.Text;
 using Npgsql;
@@ -361,7 +360,7 @@ sealed class Session
             catch (Exception e) when (!closed)
             {
                 WriteError(w, e);
-                w.Done(doneToken == DoneStatus.Done ? DoneStatus.Done : DoneStatus.DoneInProc, DoneStatus.Error, 0, 0);
+                w.Done(doneToken, DoneStatus.Error, 0, 0);
                 if (doneToken == DoneStatus.DoneInProc) w.Done(DoneStatus.DoneProc, DoneStatus.Error, 0, 0);
                 return false;
             }
@@ -388,7 +387,7 @@ sealed class Session
             w.Done(doneToken, DoneStatus.More, 0, 0);
             return;
         }
-        if (Statements.Run(this, s, parameters, w)) { w.Done(doneToken, DoneStatus.More, 0, 0); return; }
+        if (Statements.Run(this, s, w)) { w.Done(doneToken, DoneStatus.More, 0, 0); return; }
         if (s[0].Is("IF")) { If(s, parameters, w, doneToken); return; }
 
         var values = new List<RpcParameter>();
@@ -425,9 +424,7 @@ sealed class Session
         using var command = new NpgsqlCommand(sql, pg, transaction);
         foreach (var v in values)
         {
-            var p = new NpgsqlParameter { NpgsqlDbType = v.PgType, Value = v.Value };
-            if (v.PgType == NpgsqlDbType.Unknown && v.Value is string) p.Value = v.Value;
-            command.Parameters.Add(p);
+            command.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = v.PgType, Value = v.Value });
         }
         var behavior = CommandBehavior.Default;
         if (fmtOnly) behavior |= CommandBehavior.SchemaOnly;

@@ -8,7 +8,7 @@ namespace SqlServerStandIn;
 static class Statements
 {
     /// <summary>Runs a statement of its own kind; false when the statement is plain SQL.</summary>
-    public static bool Run(Session session, List<Tok> s, Dictionary<string, RpcParameter> parameters, TdsWriter w)
+    public static bool Run(Session session, List<Tok> s, TdsWriter w)
     {
         string first = s[0].Text.ToUpperInvariant(), second = s.Count > 1 && s[1].Kind == TokKind.Word ? s[1].Text.ToUpperInvariant() : "";
         if (first == "USE") { session.Use(s[1].Text, w); return true; }

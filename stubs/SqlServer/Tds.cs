@@ -98,7 +98,6 @@ sealed class TdsReader
     public byte[] Bytes(int n) { var v = data.AsSpan(Position, n).ToArray(); Position += n; return v; }
     public string Unicode(int chars) { var v = Encoding.Unicode.GetString(data, Position, chars * 2); Position += chars * 2; return v; }
     public string BVarChar() => Unicode(Byte());
-    public string UsVarChar() => Unicode(UInt16());
     public string UnicodeAt(int offset, int chars) => Encoding.Unicode.GetString(data, offset, chars * 2);
     public void Skip(int n) => Position += n;
 

@@ -193,7 +193,7 @@ sealed class RpcParameter
                 r.Byte();
                 int len = r.Byte();
                 object v = DBNull.Value;
-                if (len == 8) { int d = r.Int32(); uint t = r.UInt32(); v = FromSqlDateTimeValue(d, t); }
+                if (len == 8) { int d = r.Int32(); uint t = r.UInt32(); v = ColumnInfo.FromSqlDateTime(d, t); }
                 else if (len == 4) { int d = r.UInt16(); int m = r.UInt16(); v = new DateTime(1900, 1, 1).AddDays(d).AddMinutes(m); }
                 p.Set(NpgsqlDbType.Timestamp, v, "datetime");
                 break;
@@ -274,8 +274,6 @@ sealed class RpcParameter
         }
         return p;
     }
-
-    static object FromSqlDateTimeValue(int d, uint t) => ColumnInfo.FromSqlDateTime(d, t);
 
     void Set(NpgsqlDbType type, object value, string sqlName) { PgType = type; Value = value; SqlTypeName = sqlName; }
 
