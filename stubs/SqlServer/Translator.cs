@@ -128,7 +128,9 @@ static class Translator
         "CURSOR_CLOSE_ON_COMMIT", "ANSI_NULL_DFLT_ON", "ANSI_DEFAULTS", "STATISTICS", "DATEFIRST"
     };
 
-    public static bool IsSetOption(List<Tok> s) => s.Count >= 2 && s[0].Is("SET") && s[1].Kind == TokKind.Word && SetOptions.Contains(s[1].Text);
+    /// <summary>Whether the tokens at <paramref name="at"/> begin a SET of a session option.</summary>
+    public static bool IsSetOption(List<Tok> s, int at = 0) =>
+        s.Count >= at + 2 && s[at].Is("SET") && s[at + 1].Kind == TokKind.Word && SetOptions.Contains(s[at + 1].Text);
 
     /// <summary>Splits a batch into statements: at semicolons, and before a SET of a session option. A batch that
     /// creates a trigger, function, procedure or view is one statement.</summary>
@@ -154,8 +156,7 @@ static class Translator
                 current = new List<Tok>();
                 continue;
             }
-            if (depth == 0 && current.Count > 0 && t.Is("SET") && i + 1 < tokens.Count &&
-                tokens[i + 1].Kind == TokKind.Word && SetOptions.Contains(tokens[i + 1].Text))
+            if (depth == 0 && current.Count > 0 && IsSetOption(tokens, i))
             {
                 result.Add(current);
                 current = new List<Tok>();
