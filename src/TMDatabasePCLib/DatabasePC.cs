@@ -3948,7 +3948,7 @@ namespace TMDatabasePCLib
                     else if ("tBookings".Equals(tableName))
                     {
                         // Buchungen
-                        sqlString = "SELECT * FROM " + DatabasePCConnection.ServerSchemaName + "." + tableName + " WHERE (" + tableName + ".StaffID IN (SELECT StaffID FROM " + DatabasePCConnection.ServerSchemaName + ".GetStaffIdsForTerminal(" + terminalID + "))) AND (" + tableName + ".DeviceID = " + terminalID + ")";
+                        sqlString = "SELECT * FROM " + DatabasePCConnection.ServerSchemaName + "." + tableName + " WHERE (" + tableName + ".StaffID IN (SELECT StaffID FROM " + DatabasePCConnection.ServerSchemaName + ".GetBoardIdsForTerminal(" + terminalID + "))) AND (" + tableName + ".DeviceID = " + terminalID + ")";
                     }
                     else
                     {

@@ -145,6 +145,7 @@ namespace TMDatabasePCLib.Tests
                 DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, DateTime.Today, 1));
                 DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, DateTime.Today, 2));
                 DatabasePC.InsertBookingIntoDatabase(Records.Booking(2, DateTime.Today.AddHours(1), 1));
+                DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, DateTime.Today));
             }
             string folder = Path.Combine(Path.GetTempPath(), "tmdb-export-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -155,15 +156,18 @@ namespace TMDatabasePCLib.Tests
             Assert.Equal(Path.Combine(folder, "sync.data"), file);
             Assert.False(connection.KeepServerConnectionOpen);
             Dictionary<string, List<int>> one = ReadSyncFile(file);
-            foreach (string list in new[] { "AssignedMedia", "AttendanceStatus", "Permissions", "Staff", "StaffInfo", "Bookings" })
+            foreach (string list in new[] { "AssignedMedia", "AttendanceStatus", "Permissions", "Staff", "StaffInfo" })
             {
                 Assert.True(one[list].Count == 1 && one[list][0] == 1, list);
             }
             Assert.Equal(new List<int> { 7 }, one["AttendanceBoardName"]);
             Assert.Equal(new List<int> { 2 }, one["AttendanceBoard"]);
+            // the bookings of the terminal's device while a board is shown on it, none for a terminal without a board
+            Assert.Equal(new List<int> { 1, 2 }, Records.Ids(one["Bookings"], i => i));
+            Assert.Empty(ReadSyncFile(DatabasePC.ExportTables(connection, DatabaseConstants.ImportExportTableNames, 3, folder))["Bookings"]);
 
             Dictionary<string, List<int>> all = ReadSyncFile(DatabasePC.ExportTables(connection, DatabaseConstants.ImportExportTableNames, -1, folder));
-            Assert.Equal(new List<int> { 1, 1, 2 }, Records.Ids(all["Bookings"], i => i));
+            Assert.Equal(new List<int> { 1, 1, 1, 2 }, Records.Ids(all["Bookings"], i => i));
             Assert.Equal(new List<int> { 1, 2 }, Records.Ids(all["Staff"], i => i));
             Assert.Equal(2, all["AttendanceBoardName"].Count);
 
