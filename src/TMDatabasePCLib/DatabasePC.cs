@@ -2095,12 +2095,12 @@ namespace TMDatabasePCLib
                 if (row.RowState != DataRowState.Deleted)
                 {
                     bool bRemove = true;
-                    uint uMediaID;
+                    int uMediaID;
                     uint uStaffID;
 
                     if (table.Columns.IndexOf("MediaID") > -1)
                     {
-                        uMediaID = uint.Parse(row["MediaID"].ToString());
+                        uMediaID = int.Parse(row["MediaID"].ToString());
                         foreach (TPersonalDaten mitarb in listStaff)
                         {
                             if (mitarb.MediaID == uMediaID)
@@ -2150,12 +2150,12 @@ namespace TMDatabasePCLib
                 if (row.RowState != DataRowState.Deleted)
                 {
                     bFound = false;
-                    uint uMediaID;
+                    int uMediaID;
                     uint uStaffID;
 
                     if (table.Columns.IndexOf("MediaID") > -1)
                     {
-                        uMediaID = uint.Parse(row["MediaID"].ToString());
+                        uMediaID = int.Parse(row["MediaID"].ToString());
                         if (staff.MediaID == uMediaID)
                         {
                             bFound = true;

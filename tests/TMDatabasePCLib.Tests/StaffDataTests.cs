@@ -81,6 +81,13 @@ namespace TMDatabasePCLib.Tests
                 Assert.Equal(2, database.GetStaffMasterDataFromDBSince(updateId, database.GetUpdateID(), true).Single().StaffID);
                 Assert.Equal(1002, database.GetAssignedMediaFromDBSince(updateId, database.GetUpdateID(), true).Single().MediaID);
                 Assert.Equal(2, database.GetPermissionsFromDBSince(updateId, database.GetUpdateID(), true).Single().StaffID);
+
+                // a member without a badge (MediaID -1) does not break the next import
+                TPersonalDaten withoutBadge = Records.Staff(4, 0x1);
+                withoutBadge.MediaID = -1;
+                Assert.True(database.StoreStaffMasterData(Records.StaffList(Records.Staff(1, 0x5), withoutBadge), true));
+                Assert.True(database.StoreStaffMasterData(Records.StaffList(Records.Staff(1, 0x5), withoutBadge), true));
+                Assert.Equal(new List<int> { 1, 4 }, database.GetStaffIds());
             }
         }
 
