@@ -7,14 +7,39 @@ namespace TMCommonLib.Data
     /// </summary>
     public class StaffActualHours
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public TimeSpan ActualHours1 { get; set; }
+        private TimeSpan actualHours1 = TimeSpan.Zero;
+        public TimeSpan ActualHours1
+        {
+            get { return actualHours1; }
+            set { actualHours1 = value; }
+        }
 
-        public TimeSpan ActualHours2 { get; set; }
+        private TimeSpan actualHours2 = TimeSpan.Zero;
+        public TimeSpan ActualHours2
+        {
+            get { return actualHours2; }
+            set { actualHours2 = value; }
+        }
 
-        public TimeSpan ActualHours3 { get; set; }
+        private TimeSpan actualHours3 = TimeSpan.Zero;
+        public TimeSpan ActualHours3
+        {
+            get { return actualHours3; }
+            set { actualHours3 = value; }
+        }
 
-        public TimeSpan ActualHours4 { get; set; }
+        private TimeSpan actualHours4 = TimeSpan.Zero;
+        public TimeSpan ActualHours4
+        {
+            get { return actualHours4; }
+            set { actualHours4 = value; }
+        }
     }
 }

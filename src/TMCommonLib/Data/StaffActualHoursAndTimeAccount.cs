@@ -7,8 +7,18 @@ namespace TMCommonLib.Data
     /// </summary>
     public class StaffActualHoursAndTimeAccount : StaffActualHours
     {
-        public TimeSpan ActualHours { get; set; }
+        private TimeSpan actualHours = TimeSpan.Zero;
+        public TimeSpan ActualHours
+        {
+            get { return actualHours; }
+            set { actualHours = value; }
+        }
 
-        public TimeSpan TimeAccount { get; set; }
+        private TimeSpan timeAccount = TimeSpan.Zero;
+        public TimeSpan TimeAccount
+        {
+            get { return timeAccount; }
+            set { timeAccount = value; }
+        }
     }
 }

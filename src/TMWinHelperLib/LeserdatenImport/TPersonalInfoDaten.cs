@@ -5,20 +5,60 @@ namespace TMWinHelperLib.LeserdatenImport
     /// </summary>
     public class TPersonalInfoDaten
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public float UrlAnsprGesamt { get; set; }
+        private float urlAnsprGesamt = 0;
+        public float UrlAnsprGesamt
+        {
+            get { return urlAnsprGesamt; }
+            set { urlAnsprGesamt = value; }
+        }
 
-        public float UrlAnsprNormal { get; set; }
+        private float urlAnsprNormal = 0;
+        public float UrlAnsprNormal
+        {
+            get { return urlAnsprNormal; }
+            set { urlAnsprNormal = value; }
+        }
 
-        public float UrlAnsprRestVorjahr { get; set; }
+        private float urlAnsprRestVorjahr = 0;
+        public float UrlAnsprRestVorjahr
+        {
+            get { return urlAnsprRestVorjahr; }
+            set { urlAnsprRestVorjahr = value; }
+        }
 
-        public float UrlAnsprZusatz { get; set; }
+        private float urlAnsprZusatz = 0;
+        public float UrlAnsprZusatz
+        {
+            get { return urlAnsprZusatz; }
+            set { urlAnsprZusatz = value; }
+        }
 
-        public float UrlAusbezahlt { get; set; }
+        private float urlAusbezahlt = 0;
+        public float UrlAusbezahlt
+        {
+            get { return urlAusbezahlt; }
+            set { urlAusbezahlt = value; }
+        }
 
-        public float UrlGenommen { get; set; }
+        private float urlGenommen = 0;
+        public float UrlGenommen
+        {
+            get { return urlGenommen; }
+            set { urlGenommen = value; }
+        }
 
-        public float UrlGeplant { get; set; }
+        private float urlGeplant = 0;
+        public float UrlGeplant
+        {
+            get { return urlGeplant; }
+            set { urlGeplant = value; }
+        }
     }
 }

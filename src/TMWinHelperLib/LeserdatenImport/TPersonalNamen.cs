@@ -7,8 +7,18 @@ namespace TMWinHelperLib.LeserdatenImport
     /// </summary>
     public class TPersonalNamen
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public string Name { get; set; } = String.Empty;
+        private string name = String.Empty;
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
     }
 }

@@ -5,10 +5,25 @@ namespace TMWinHelperLib.LeserdatenImport
     /// </summary>
     public class TTableauDaten
     {
-        public int BoardID { get; set; }
+        private int boardID = 0;
+        public int BoardID
+        {
+            get { return boardID; }
+            set { boardID = value; }
+        }
 
-        public int Position { get; set; }
+        private int position = 0;
+        public int Position
+        {
+            get { return position; }
+            set { position = value; }
+        }
 
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
     }
 }

@@ -8,10 +8,25 @@ namespace TMWinHelperLib.LeserdatenImport
     /// </summary>
     public class TTableauNamen
     {
-        public int BoardID { get; set; }
+        private int boardID = 0;
+        public int BoardID
+        {
+            get { return boardID; }
+            set { boardID = value; }
+        }
 
-        public string BoardName { get; set; } = String.Empty;
+        private string boardName = String.Empty;
+        public string BoardName
+        {
+            get { return boardName; }
+            set { boardName = value; }
+        }
 
-        public List<int> TerminalIDs { get; set; } = new List<int>();
+        private List<int> terminalIDs = new List<int>();
+        public List<int> TerminalIDs
+        {
+            get { return terminalIDs; }
+            set { terminalIDs = value; }
+        }
     }
 }

@@ -7,20 +7,60 @@ namespace TMWinHelperLib.LeserdatenImport
     /// </summary>
     public class TTerminalText
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public uint Tag { get; set; }
+        private uint tag = 0;
+        public uint Tag
+        {
+            get { return tag; }
+            set { tag = value; }
+        }
 
-        public uint Monat { get; set; }
+        private uint monat = 0;
+        public uint Monat
+        {
+            get { return monat; }
+            set { monat = value; }
+        }
 
-        public uint Jahr { get; set; }
+        private uint jahr = 0;
+        public uint Jahr
+        {
+            get { return jahr; }
+            set { jahr = value; }
+        }
 
-        public string Text1 { get; set; } = String.Empty;
+        private string text1 = String.Empty;
+        public string Text1
+        {
+            get { return text1; }
+            set { text1 = value; }
+        }
 
-        public string Text2 { get; set; } = String.Empty;
+        private string text2 = String.Empty;
+        public string Text2
+        {
+            get { return text2; }
+            set { text2 = value; }
+        }
 
-        public string Text3 { get; set; } = String.Empty;
+        private string text3 = String.Empty;
+        public string Text3
+        {
+            get { return text3; }
+            set { text3 = value; }
+        }
 
-        public string Text4 { get; set; } = String.Empty;
+        private string text4 = String.Empty;
+        public string Text4
+        {
+            get { return text4; }
+            set { text4 = value; }
+        }
     }
 }

@@ -7,14 +7,39 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class AssignedMedia
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public int MediaID { get; set; }
+        private int mediaID = 0;
+        public int MediaID
+        {
+            get { return mediaID; }
+            set { mediaID = value; }
+        }
 
-        public MediaType MediaType { get; set; }
+        private MediaType mediaType = MediaType.Transponder;
+        public MediaType MediaType
+        {
+            get { return mediaType; }
+            set { mediaType = value; }
+        }
 
-        public DateTime ValidFrom { get; set; }
+        private DateTime validFrom = DateTime.MinValue;
+        public DateTime ValidFrom
+        {
+            get { return validFrom; }
+            set { validFrom = value; }
+        }
 
-        public DateTime ValidTo { get; set; }
+        private DateTime validTo = DateTime.MinValue;
+        public DateTime ValidTo
+        {
+            get { return validTo; }
+            set { validTo = value; }
+        }
     }
 }

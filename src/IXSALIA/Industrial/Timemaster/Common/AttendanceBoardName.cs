@@ -8,10 +8,25 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class AttendanceBoardName
     {
-        public int BoardID { get; set; }
+        private int boardID = 0;
+        public int BoardID
+        {
+            get { return boardID; }
+            set { boardID = value; }
+        }
 
-        public string BoardName { get; set; } = String.Empty;
+        private string boardName = String.Empty;
+        public string BoardName
+        {
+            get { return boardName; }
+            set { boardName = value; }
+        }
 
-        public byte[] TerminalPermission { get; set; } = new byte[0];
+        private byte[] terminalPermission = new byte[0];
+        public byte[] TerminalPermission
+        {
+            get { return terminalPermission; }
+            set { terminalPermission = value; }
+        }
     }
 }

@@ -5,8 +5,18 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class AttendanceStatus
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public int Status { get; set; }
+        private int status = 0;
+        public int Status
+        {
+            get { return status; }
+            set { status = value; }
+        }
     }
 }

@@ -7,12 +7,32 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class Passwords
     {
-        public string Master { get; set; } = String.Empty;
+        private string master = String.Empty;
+        public string Master
+        {
+            get { return master; }
+            set { master = value; }
+        }
 
-        public string Settings { get; set; } = String.Empty;
+        private string settings = String.Empty;
+        public string Settings
+        {
+            get { return settings; }
+            set { settings = value; }
+        }
 
-        public string Super { get; set; } = String.Empty;
+        private string super = String.Empty;
+        public string Super
+        {
+            get { return super; }
+            set { super = value; }
+        }
 
-        public string Tableau { get; set; } = String.Empty;
+        private string tableau = String.Empty;
+        public string Tableau
+        {
+            get { return tableau; }
+            set { tableau = value; }
+        }
     }
 }

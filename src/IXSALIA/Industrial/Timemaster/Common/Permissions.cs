@@ -8,26 +8,81 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class Permissions
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public byte[] TerminalPermission { get; set; } = new byte[0];
+        private byte[] terminalPermission = new byte[0];
+        public byte[] TerminalPermission
+        {
+            get { return terminalPermission; }
+            set { terminalPermission = value; }
+        }
 
-        public int RegularTerminal1 { get; set; }
+        private int regularTerminal1 = 0;
+        public int RegularTerminal1
+        {
+            get { return regularTerminal1; }
+            set { regularTerminal1 = value; }
+        }
 
-        public int RegularTerminal2 { get; set; }
+        private int regularTerminal2 = 0;
+        public int RegularTerminal2
+        {
+            get { return regularTerminal2; }
+            set { regularTerminal2 = value; }
+        }
 
-        public int RegularTerminal3 { get; set; }
+        private int regularTerminal3 = 0;
+        public int RegularTerminal3
+        {
+            get { return regularTerminal3; }
+            set { regularTerminal3 = value; }
+        }
 
-        public bool OfficialAbsenceAllowed { get; set; }
+        private bool officialAbsenceAllowed = false;
+        public bool OfficialAbsenceAllowed
+        {
+            get { return officialAbsenceAllowed; }
+            set { officialAbsenceAllowed = value; }
+        }
 
-        public bool AttendanceBoardAllowed { get; set; }
+        private bool attendanceBoardAllowed = false;
+        public bool AttendanceBoardAllowed
+        {
+            get { return attendanceBoardAllowed; }
+            set { attendanceBoardAllowed = value; }
+        }
 
-        public bool DoorOpenerAllowed { get; set; }
+        private bool doorOpenerAllowed = false;
+        public bool DoorOpenerAllowed
+        {
+            get { return doorOpenerAllowed; }
+            set { doorOpenerAllowed = value; }
+        }
 
-        public byte[] DoorOpenerPermission { get; set; } = new byte[0];
+        private byte[] doorOpenerPermission = new byte[0];
+        public byte[] DoorOpenerPermission
+        {
+            get { return doorOpenerPermission; }
+            set { doorOpenerPermission = value; }
+        }
 
-        public string DoorOpenerCode { get; set; } = String.Empty;
+        private string doorOpenerCode = String.Empty;
+        public string DoorOpenerCode
+        {
+            get { return doorOpenerCode; }
+            set { doorOpenerCode = value; }
+        }
 
-        public int SwitchBoardDefinitionID { get; set; }
+        private int switchBoardDefinitionID = 0;
+        public int SwitchBoardDefinitionID
+        {
+            get { return switchBoardDefinitionID; }
+            set { switchBoardDefinitionID = value; }
+        }
     }
 }

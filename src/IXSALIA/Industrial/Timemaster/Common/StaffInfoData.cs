@@ -5,20 +5,60 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class StaffInfoData
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public double UrlaubAnspruchGesamt { get; set; }
+        private double urlaubAnspruchGesamt = 0;
+        public double UrlaubAnspruchGesamt
+        {
+            get { return urlaubAnspruchGesamt; }
+            set { urlaubAnspruchGesamt = value; }
+        }
 
-        public double UrlaubAnspruchNormal { get; set; }
+        private double urlaubAnspruchNormal = 0;
+        public double UrlaubAnspruchNormal
+        {
+            get { return urlaubAnspruchNormal; }
+            set { urlaubAnspruchNormal = value; }
+        }
 
-        public double UrlaubAnspruchRestVorjahr { get; set; }
+        private double urlaubAnspruchRestVorjahr = 0;
+        public double UrlaubAnspruchRestVorjahr
+        {
+            get { return urlaubAnspruchRestVorjahr; }
+            set { urlaubAnspruchRestVorjahr = value; }
+        }
 
-        public double UrlaubAnspruchZusatz { get; set; }
+        private double urlaubAnspruchZusatz = 0;
+        public double UrlaubAnspruchZusatz
+        {
+            get { return urlaubAnspruchZusatz; }
+            set { urlaubAnspruchZusatz = value; }
+        }
 
-        public double UrlaubAusbezahlt { get; set; }
+        private double urlaubAusbezahlt = 0;
+        public double UrlaubAusbezahlt
+        {
+            get { return urlaubAusbezahlt; }
+            set { urlaubAusbezahlt = value; }
+        }
 
-        public double UrlaubGenommen { get; set; }
+        private double urlaubGenommen = 0;
+        public double UrlaubGenommen
+        {
+            get { return urlaubGenommen; }
+            set { urlaubGenommen = value; }
+        }
 
-        public double UrlaubGeplant { get; set; }
+        private double urlaubGeplant = 0;
+        public double UrlaubGeplant
+        {
+            get { return urlaubGeplant; }
+            set { urlaubGeplant = value; }
+        }
     }
 }

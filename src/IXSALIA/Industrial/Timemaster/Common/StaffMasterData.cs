@@ -7,32 +7,102 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class StaffMasterData
     {
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public string DisplayName { get; set; } = String.Empty;
+        private string displayName = String.Empty;
+        public string DisplayName
+        {
+            get { return displayName; }
+            set { displayName = value; }
+        }
 
-        public double Balance { get; set; }
+        private double balance = 0;
+        public double Balance
+        {
+            get { return balance; }
+            set { balance = value; }
+        }
 
-        public double SumPresence { get; set; }
+        private double sumPresence = 0;
+        public double SumPresence
+        {
+            get { return sumPresence; }
+            set { sumPresence = value; }
+        }
 
-        public double VacationEntitlement { get; set; }
+        private double vacationEntitlement = 0;
+        public double VacationEntitlement
+        {
+            get { return vacationEntitlement; }
+            set { vacationEntitlement = value; }
+        }
 
-        public double RemainingVacationDays { get; set; }
+        private double remainingVacationDays = 0;
+        public double RemainingVacationDays
+        {
+            get { return remainingVacationDays; }
+            set { remainingVacationDays = value; }
+        }
 
-        public int DepartmentID { get; set; }
+        private int departmentID = 0;
+        public int DepartmentID
+        {
+            get { return departmentID; }
+            set { departmentID = value; }
+        }
 
-        public int CompanyID { get; set; }
+        private int companyID = 0;
+        public int CompanyID
+        {
+            get { return companyID; }
+            set { companyID = value; }
+        }
 
-        public string StaffMessage { get; set; } = String.Empty;
+        private string staffMessage = String.Empty;
+        public string StaffMessage
+        {
+            get { return staffMessage; }
+            set { staffMessage = value; }
+        }
 
-        public double PreviousDay1 { get; set; }
+        private double previousDay1 = 0;
+        public double PreviousDay1
+        {
+            get { return previousDay1; }
+            set { previousDay1 = value; }
+        }
 
-        public double PreviousDay2 { get; set; }
+        private double previousDay2 = 0;
+        public double PreviousDay2
+        {
+            get { return previousDay2; }
+            set { previousDay2 = value; }
+        }
 
-        public double PreviousDay3 { get; set; }
+        private double previousDay3 = 0;
+        public double PreviousDay3
+        {
+            get { return previousDay3; }
+            set { previousDay3 = value; }
+        }
 
-        public double PreviousDay4 { get; set; }
+        private double previousDay4 = 0;
+        public double PreviousDay4
+        {
+            get { return previousDay4; }
+            set { previousDay4 = value; }
+        }
 
-        public bool ShowDailyBalancesPreviousDays { get; set; }
+        private bool showDailyBalancesPreviousDays = false;
+        public bool ShowDailyBalancesPreviousDays
+        {
+            get { return showDailyBalancesPreviousDays; }
+            set { showDailyBalancesPreviousDays = value; }
+        }
     }
 }

@@ -13,21 +13,61 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class SynchronisationObjects
     {
-        public List<AssignedMedia> AssignedMediaList { get; set; } = new List<AssignedMedia>();
+        private List<AssignedMedia> assignedMediaList = new List<AssignedMedia>();
+        public List<AssignedMedia> AssignedMediaList
+        {
+            get { return assignedMediaList; }
+            set { assignedMediaList = value; }
+        }
 
-        public List<AttendanceBoard> AttendanceBoardList { get; set; } = new List<AttendanceBoard>();
+        private List<AttendanceBoard> attendanceBoardList = new List<AttendanceBoard>();
+        public List<AttendanceBoard> AttendanceBoardList
+        {
+            get { return attendanceBoardList; }
+            set { attendanceBoardList = value; }
+        }
 
-        public List<AttendanceBoardName> AttendanceBoardNameList { get; set; } = new List<AttendanceBoardName>();
+        private List<AttendanceBoardName> attendanceBoardNameList = new List<AttendanceBoardName>();
+        public List<AttendanceBoardName> AttendanceBoardNameList
+        {
+            get { return attendanceBoardNameList; }
+            set { attendanceBoardNameList = value; }
+        }
 
-        public List<AttendanceStatus> AttendanceStatusList { get; set; } = new List<AttendanceStatus>();
+        private List<AttendanceStatus> attendanceStatusList = new List<AttendanceStatus>();
+        public List<AttendanceStatus> AttendanceStatusList
+        {
+            get { return attendanceStatusList; }
+            set { attendanceStatusList = value; }
+        }
 
-        public List<Permissions> PermissionsList { get; set; } = new List<Permissions>();
+        private List<Permissions> permissionsList = new List<Permissions>();
+        public List<Permissions> PermissionsList
+        {
+            get { return permissionsList; }
+            set { permissionsList = value; }
+        }
 
-        public List<StaffMasterData> StaffMasterDataList { get; set; } = new List<StaffMasterData>();
+        private List<StaffMasterData> staffMasterDataList = new List<StaffMasterData>();
+        public List<StaffMasterData> StaffMasterDataList
+        {
+            get { return staffMasterDataList; }
+            set { staffMasterDataList = value; }
+        }
 
-        public List<StaffInfoData> StaffInfoDataList { get; set; } = new List<StaffInfoData>();
+        private List<StaffInfoData> staffInfoDataList = new List<StaffInfoData>();
+        public List<StaffInfoData> StaffInfoDataList
+        {
+            get { return staffInfoDataList; }
+            set { staffInfoDataList = value; }
+        }
 
-        public List<TimeBooking> BookingsList { get; set; } = new List<TimeBooking>();
+        private List<TimeBooking> bookingsList = new List<TimeBooking>();
+        public List<TimeBooking> BookingsList
+        {
+            get { return bookingsList; }
+            set { bookingsList = value; }
+        }
 
         public void Store(BinaryWriter writer)
         {

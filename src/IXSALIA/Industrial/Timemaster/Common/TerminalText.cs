@@ -7,21 +7,56 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class TerminalText
     {
-        public int StaffId { get; set; }
+        private int staffId = 0;
+        public int StaffId
+        {
+            get { return staffId; }
+            set { staffId = value; }
+        }
 
-        public DateTime Date { get; set; }
+        private DateTime date = DateTime.MinValue;
+        public DateTime Date
+        {
+            get { return date; }
+            set { date = value; }
+        }
 
-        public string Text1 { get; set; } = String.Empty;
+        private string text1 = String.Empty;
+        public string Text1
+        {
+            get { return text1; }
+            set { text1 = value; }
+        }
 
-        public string Text2 { get; set; } = String.Empty;
+        private string text2 = String.Empty;
+        public string Text2
+        {
+            get { return text2; }
+            set { text2 = value; }
+        }
 
-        public string Text3 { get; set; } = String.Empty;
+        private string text3 = String.Empty;
+        public string Text3
+        {
+            get { return text3; }
+            set { text3 = value; }
+        }
 
-        public string Text4 { get; set; } = String.Empty;
+        private string text4 = String.Empty;
+        public string Text4
+        {
+            get { return text4; }
+            set { text4 = value; }
+        }
 
+        private bool atEveryDay = false;
         /// <summary>
         /// Der Text gilt an jedem Tag, nicht nur an Date.
         /// </summary>
-        public bool AtEveryDay { get; set; }
+        public bool AtEveryDay
+        {
+            get { return atEveryDay; }
+            set { atEveryDay = value; }
+        }
     }
 }

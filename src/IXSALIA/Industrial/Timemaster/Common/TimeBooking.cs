@@ -8,21 +8,61 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class TimeBooking
     {
-        public int MediaID { get; set; }
+        private int mediaID = 0;
+        public int MediaID
+        {
+            get { return mediaID; }
+            set { mediaID = value; }
+        }
 
-        public MediaType MediaType { get; set; }
+        private MediaType mediaType = MediaType.Transponder;
+        public MediaType MediaType
+        {
+            get { return mediaType; }
+            set { mediaType = value; }
+        }
 
-        public int StaffID { get; set; }
+        private int staffID = 0;
+        public int StaffID
+        {
+            get { return staffID; }
+            set { staffID = value; }
+        }
 
-        public int RebookedDepartment { get; set; }
+        private int rebookedDepartment = 0;
+        public int RebookedDepartment
+        {
+            get { return rebookedDepartment; }
+            set { rebookedDepartment = value; }
+        }
 
-        public DateTime BookingTimestamp { get; set; }
+        private DateTime bookingTimestamp = DateTime.MinValue;
+        public DateTime BookingTimestamp
+        {
+            get { return bookingTimestamp; }
+            set { bookingTimestamp = value; }
+        }
 
-        public int BookingType { get; set; }
+        private int bookingType = 0;
+        public int BookingType
+        {
+            get { return bookingType; }
+            set { bookingType = value; }
+        }
 
-        public int DeviceID { get; set; }
+        private int deviceID = 0;
+        public int DeviceID
+        {
+            get { return deviceID; }
+            set { deviceID = value; }
+        }
 
-        public bool Transferred { get; set; }
+        private bool transferred = false;
+        public bool Transferred
+        {
+            get { return transferred; }
+            set { transferred = value; }
+        }
 
         public override bool Equals(object obj)
         {

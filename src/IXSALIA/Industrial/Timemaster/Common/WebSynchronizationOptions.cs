@@ -7,8 +7,18 @@ namespace IXSALIA.Industrial.Timemaster.Common
     /// </summary>
     public class WebSynchronizationOptions
     {
-        public string ServerUrl { get; set; } = String.Empty;
+        private string serverUrl = String.Empty;
+        public string ServerUrl
+        {
+            get { return serverUrl; }
+            set { serverUrl = value; }
+        }
 
-        public int IntervallDatabaseAccessInSeconds { get; set; }
+        private int intervallDatabaseAccessInSeconds = 0;
+        public int IntervallDatabaseAccessInSeconds
+        {
+            get { return intervallDatabaseAccessInSeconds; }
+            set { intervallDatabaseAccessInSeconds = value; }
+        }
     }
 }
