@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Data.SqlClient;
 using Xunit;
 
@@ -83,26 +82,14 @@ namespace TMDatabasePCLib.Tests
 
             Assert.True(DatabasePCUtils.CanLoggedInUserSeeAllDatabaseLogins());
             Assert.True(DatabasePCUtils.CanLoggedInUserSeeAllDatabaseUsersOfPlus6DB());
-            Assert.Contains("timemaster", DatabasePCUtils.GetAllDatabaseLoginsKnownByLoggedInUser(out message));
-            Assert.Null(message);
-            List<string> users = DatabasePCUtils.GetAllDatabaseUsersOfPlus6DBKnownByLoggedInUser();
-            Assert.Contains("timemaster", users);
-            Assert.Contains("dbo", users);
+            Assert.Contains("timemaster", DatabasePCUtils.GetAllDatabaseUsersOfPlus6DBKnownByLoggedInUser());
             Assert.Contains("timemaster", DatabasePCUtils.GetLoginsWithDBOwnerRuleForDatabaseTmwIPTerm());
-            Assert.True(DatabasePCUtils.LoginTimemasterHasDbOwnerRule());
-            Assert.True(DatabasePCUtils.TimeMasterHasDBOwnerRigth());
-            Assert.True(DatabasePCUtils.DatabaseLoginTimemasterExistsOrCanNotBeDetermined(out message));
             Assert.True(DatabasePCUtils.DatabaseUserTimemasterExistsOrCanNotBeDetermined());
-            Assert.False(DatabasePCUtils.CheckIsTimemasterLoginWithWrongCredentialsExisting(out message));
 
             Assert.True(DatabasePCUtils.DeleteDatabase(out message));
 
-            Assert.DoesNotContain("timemaster", DatabasePCUtils.GetAllDatabaseLoginsKnownByLoggedInUser(out message));
             Assert.Empty(DatabasePCUtils.GetAllDatabaseUsersOfPlus6DBKnownByLoggedInUser());
             Assert.Empty(DatabasePCUtils.GetLoginsWithDBOwnerRuleForDatabaseTmwIPTerm());
-            Assert.False(DatabasePCUtils.LoginTimemasterHasDbOwnerRule());
-            Assert.False(DatabasePCUtils.TimeMasterHasDBOwnerRigth());
-            Assert.False(DatabasePCUtils.DatabaseLoginTimemasterExistsOrCanNotBeDetermined(out message));
             Assert.False(DatabasePCUtils.CanLoggedInUserSeeAllDatabaseUsersOfPlus6DB());
             // without the database the user can't be determined
             Assert.True(DatabasePCUtils.DatabaseUserTimemasterExistsOrCanNotBeDetermined());

@@ -3,18 +3,12 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
-using IXSALIA.Industrial.Timemaster.Common;
 using Xunit;
 
 namespace TMDatabasePCLib.Tests
 {
     public class OldFileSaAndCountTests
     {
-        private static TimeBooking Booking(int minute)
-        {
-            return new TimeBooking { MediaID = 100, StaffID = 1, DeviceID = 3, BookingType = 1, BookingTimestamp = new DateTime(2026, 12, 1, 8, minute, 0) };
-        }
-
         /// <summary>The folder of master's files, from sys.sp_helpfile.</summary>
         private static string DataFolder()
         {
@@ -34,7 +28,7 @@ namespace TMDatabasePCLib.Tests
         public void OldDatabaseFileIsAttachedWithItsBookings()
         {
             Server.NewTmwIPTerm();
-            Assert.True(DatabasePC.InsertBookingIntoDatabase(Booking(1)));
+            Assert.True(DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, new DateTime(2026, 12, 1, 8, 1, 0))));
             string folder = DataFolder();
             foreach (string old in Directory.GetFiles(folder, "TmwIPTerm*"))
             {
@@ -97,10 +91,10 @@ namespace TMDatabasePCLib.Tests
         {
             Server.NewTmwIPTerm();
             DatabasePC database = new DatabasePC();
-            Assert.True(DatabasePC.InsertBookingIntoDatabase(Booking(1)));
-            Assert.True(DatabasePC.InsertBookingIntoDatabase(Booking(2)));
-            Assert.True(DatabasePC.InsertBookingIntoDatabase(Booking(3)));
-            database.SetTransferredFlagForBooking(Booking(3));
+            Assert.True(DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, new DateTime(2026, 12, 1, 8, 1, 0))));
+            Assert.True(DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, new DateTime(2026, 12, 1, 8, 2, 0))));
+            Assert.True(DatabasePC.InsertBookingIntoDatabase(Records.Booking(1, new DateTime(2026, 12, 1, 8, 3, 0))));
+            database.SetTransferredFlagForBooking(Records.Booking(1, new DateTime(2026, 12, 1, 8, 3, 0)));
             string message;
 
             Assert.Equal(2, DatabasePCUtils.CountNonTransferredBookings(out message));

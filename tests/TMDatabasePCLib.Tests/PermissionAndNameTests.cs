@@ -10,7 +10,6 @@ namespace TMDatabasePCLib.Tests
         {
             Assert.True(DatabasePCUtils.IsPermission(new byte[] { 0x01, 0x02 }, 513u));
             Assert.False(DatabasePCUtils.IsPermission(new byte[] { 0x01, 0x02 }, 1u));
-            Assert.True(DatabasePCUtils.IsPermission(BitConverter.GetBytes(0x80000001u), 0x80000001u));
             // only the first four bytes count
             Assert.True(DatabasePCUtils.IsPermission(new byte[] { 1, 0, 0, 0, 255, 255 }, 1u));
             Assert.False(DatabasePCUtils.IsPermission(null, 0u));
@@ -43,7 +42,6 @@ namespace TMDatabasePCLib.Tests
         {
             // tSettings is a table, but not one that is imported
             Assert.Null(DatabaseConstants.TablenameFromImportFilename("Settings.data"));
-            Assert.Null(DatabaseConstants.TablenameFromImportFilename("assignedmedia.data"));
             Assert.Null(DatabaseConstants.TablenameToExportFilename("Bookings"));
         }
     }

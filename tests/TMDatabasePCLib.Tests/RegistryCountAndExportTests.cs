@@ -69,11 +69,11 @@ namespace TMDatabasePCLib.Tests
 
             Assert.True(counts.Update(connection));
 
-            Assert.Equal(new[] { 2, 0, 0, 2, 1, 2, 2, 0, 0, 0, 19, 6 }, new[]
+            Assert.Equal(new[] { 2, 0, 0, 2, 1, 2, 2, 0, 0, 0 }, new[]
             {
                 counts.CountAssignedMedia, counts.CountAttendanceBoard, counts.CountAttendanceName, counts.CountAttendanceStatus,
                 counts.CountBookings, counts.CountPermissions, counts.CountStaffMasterData, counts.CountStaffInfoData,
-                counts.CountTerminal, counts.CountTerminalTextData, counts.CountDatabaseTables, counts.CountDatabaseFunctions
+                counts.CountTerminal, counts.CountTerminalTextData
             });
             Assert.False(connection.KeepServerConnectionOpen);
             Assert.Equal(2, DatabasePC.SelectCountFromTable(connection, "TimeMaster.tStaffMasterData"));

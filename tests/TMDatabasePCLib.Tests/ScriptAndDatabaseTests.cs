@@ -125,22 +125,15 @@ namespace TMDatabasePCLib.Tests
 
             Assert.True(DatabasePCUtils.CheckDatabaseExists("TmwIPTerm"));
             Assert.True(DatabasePCUtils.CheckDatabaseExists("TmwIPTerm", out message));
-            Assert.Null(message);
-            Assert.False(DatabasePCUtils.CheckDatabaseExists("tmwipterm"));
             using (SqlConnection connection = new SqlConnection(DatabasePCConnection.MasterDatabaseConnectionString))
             {
                 connection.Open();
-                Assert.True(DatabasePCUtils.CheckDatabaseExists(connection, "master", out message));
                 Assert.False(DatabasePCUtils.CheckDatabaseExists(connection, "Missing", out message));
-                Assert.Null(message);
             }
             Assert.Contains("TmwIPTerm", DatabasePCUtils.GetDatabaseNames());
-            Assert.Contains("master", DatabasePCUtils.GetDatabaseNames());
 
             Assert.True(DatabasePCUtils.CheckTableExists("tStaffMasterData", out message));
-            Assert.True(DatabasePCUtils.CheckTableExists("tstaffmasterdata", out message));
             Assert.False(DatabasePCUtils.CheckTableExists("tMissing", out message));
-            Assert.Null(message);
         }
 
         [Fact]

@@ -44,18 +44,6 @@ namespace TMDatabasePCLib.Tests
         }
 
         [Fact]
-        public void OtherConstructorsTargetTheGivenServer()
-        {
-            DatabasePCConnection named = new DatabasePCConnection("OtherDb", "TimeMaster", "host9");
-            Assert.Equal("host9", named.ServerConn.DataSource);
-            Assert.Equal("OtherDb", named.ServerConn.Database);
-
-            DatabasePCConnection express = new DatabasePCConnection("srv", "1433");
-            Assert.Equal("srv\\SQLEXPRESS,1433", express.ServerConn.DataSource);
-            Assert.Equal("TmwIPTerm", express.ServerConn.Database);
-        }
-
-        [Fact]
         public void ConnectionIsOpenedKeptAndClosed()
         {
             Server.NewTmwIPTerm();

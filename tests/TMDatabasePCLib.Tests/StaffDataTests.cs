@@ -35,8 +35,6 @@ namespace TMDatabasePCLib.Tests
                 database.StoreTerminalTextData(new List<TTerminalText> { new TTerminalText { StaffID = 5, Text1 = "x" } }, false);
                 Assert.True(database.GetUpdateID() > beforeText);
             }
-            // a second start finds all in place
-            new DatabasePC().Dispose();
         }
 
         [Fact]

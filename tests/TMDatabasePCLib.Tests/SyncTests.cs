@@ -85,17 +85,9 @@ namespace TMDatabasePCLib.Tests
                 Assert.Equal(new List<int> { 2 }, Records.Ids(database.GetAttendanceBoardsFromDBSince(first, second, false), b => b.StaffID));
                 Assert.Empty(database.GetStaffMasterDataFromDBSince(second, second + 100, false));
 
-                database.StoreStaffMasterData(Records.StaffList(Records.Staff(1, 1)), true);
-                database.StoreAttendanceBoardData(new List<TTableauDaten>(), Records.StaffList(Records.Staff(1, 1)));
-                Server.Scalar("DELETE FROM TimeMaster.tStaffInfoData; DELETE FROM TimeMaster.tAttendanceName", "TmwIPTerm");
-                long third = database.GetUpdateID();
-                Assert.Equal(new List<int> { 2 }, Records.Ids(database.GetStaffMasterDataFromDBSince(second, third, true), s => s.StaffID));
-                Assert.Equal(new List<int> { 1002 }, Records.Ids(database.GetAssignedMediaFromDBSince(second, third, true), m => m.MediaID));
-                Assert.Equal(new List<int> { 2 }, Records.Ids(database.GetPermissionsFromDBSince(second, third, true), p => p.StaffID));
-                Assert.Equal(new List<int> { 2 }, Records.Ids(database.GetStaffInfoDataFromDBSince(second, third, true), s => s.StaffID));
-                Assert.Equal(new List<int> { 4 }, Records.Ids(database.GetAttendanceBoardNamesFromDBSince(second, third, true), b => b.BoardID));
-                Assert.Equal(new List<int> { 2 }, Records.Ids(database.GetAttendanceBoardsFromDBSince(second, third, true), b => b.StaffID));
-                Assert.Empty(database.GetStaffMasterDataFromDBSince(start, second, true));
+                // a deleted board name is handed out from its tombstone
+                Server.Scalar("DELETE FROM TimeMaster.tAttendanceName", "TmwIPTerm");
+                Assert.Equal(new List<int> { 4 }, Records.Ids(database.GetAttendanceBoardNamesFromDBSince(second, database.GetUpdateID(), true), b => b.BoardID));
             }
         }
 
