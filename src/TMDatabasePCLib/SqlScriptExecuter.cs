@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
+using System.Text.RegularExpressions;
 
 using IXSALIA.Logging;
 
@@ -80,13 +81,12 @@ namespace TMDatabasePCLib
 		{
 			List<string> result = new List<string>();
 
-			// Commands are separated by 'GO'
-			string[] cmds = sqlScript.Split(new string[]{"GO"}, StringSplitOptions.RemoveEmptyEntries);
+			// Commands are separated by lines that hold only 'GO'
+			string[] cmds = Regex.Split(sqlScript, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
 			foreach (string cmd in cmds) 
 			{
-				// RemoveEmptyEntries drops only zero-length pieces, so whitespace between two
-				// separators is filtered out here.
+				// Whitespace between two separators is filtered out here.
 				var cleanCmd = cmd.Trim();
 				if (!string.IsNullOrEmpty(cleanCmd))
 				{

@@ -12,8 +12,9 @@ namespace TMDatabasePCLib.Tests
         {
             Server.Scalar("IF EXISTS (SELECT name FROM sys.databases WHERE name = 'ScriptTest') DROP DATABASE ScriptTest");
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "CREATE DATABASE ScriptTest\nGO\nUSE ScriptTest\nGO\nCREATE TABLE t (a int)\nGO\n" +
-                "INSERT INTO t VALUES (1);\nINSERT INTO t VALUES (2)\nGO\n\nGO\n");
+            // only a line of its own, in any case, ends a batch; a GO inside a name or a string does not
+            File.WriteAllText(file, "CREATE DATABASE ScriptTest\nGO\nUSE ScriptTest\nGO\nCREATE TABLE t (a int, CATEGORY nvarchar(10))\ngo\n" +
+                "INSERT INTO t VALUES (1, 'GOLD');\nINSERT INTO t VALUES (2, 'GOLD')\nGO\n\nGO\n");
             try
             {
                 SqlScriptExecuter executer = new SqlScriptExecuter(DatabasePCConnection.MasterDatabaseConnectionString);
