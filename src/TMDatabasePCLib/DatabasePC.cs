@@ -215,7 +215,7 @@ namespace TMDatabasePCLib
             updateCmd = dbConnection.ServerConn.CreateCommand();
 
             deleteBookingsOlderThanCmd = dbConnection.ServerConn.CreateCommand();
-            deleteBookingsOlderThanCmd.CommandText = "DELETE FROM " + DatabasePCConnection.ServerSchemaName + "." + "tBookings WHERE (BookingTimestamp < @timestamp AND IsTransferred = @transferred);";
+            deleteBookingsOlderThanCmd.CommandText = "DELETE FROM " + DatabasePCConnection.ServerSchemaName + "." + "tBookings WHERE (BookingTimestamp < @timestamp AND (IsTransferred = 1 OR IsTransferred = @transferred));";
             deleteBookingsOlderThanCmd.Parameters.Add("@timestamp", SqlDbType.DateTime);
             deleteBookingsOlderThanCmd.Parameters.Add("@transferred", SqlDbType.Bit);
 

@@ -115,8 +115,10 @@ namespace TMDatabasePCLib.Tests
                 Assert.False(database.BookingsExistInDatabaseOlderThan(TimeSpan.FromDays(20)));
                 // the transferred ones
                 Assert.Equal(1, database.DeleteBookingsOlderThan(TimeSpan.FromDays(5), false));
-                // with the flag, the ones not transferred
-                Assert.Equal(1, database.DeleteBookingsOlderThan(TimeSpan.FromDays(5), true));
+                DatabasePC.InsertBookingIntoDatabase(transferred);
+                database.SetTransferredFlagForBooking(transferred.MediaID, (int)transferred.MediaType, transferred.BookingTimestamp, transferred.DeviceID);
+                // with the flag, the ones not transferred as well
+                Assert.Equal(2, database.DeleteBookingsOlderThan(TimeSpan.FromDays(5), true));
                 Assert.Single(database.GetAllBookings().Tables[0].Rows.Cast<DataRow>());
             }
         }
