@@ -36,6 +36,11 @@ namespace TMDatabasePCLib.Tests
                 Assert.NotNull(registry.WriteToXml());
                 Assert.Equal(registry, database.GetAuthorizedTerminalsAndCustomerIdFromDB());
                 Assert.Equal(1, Server.Scalar("SELECT COUNT(*) FROM TimeMaster.tTerminal", "TmwIPTerm"));
+
+                // a registry without terminals empties the table
+                registry.AssignedIds = null;
+                Assert.NotNull(registry.WriteToXml());
+                Assert.Equal(0, Server.Scalar("SELECT COUNT(*) FROM TimeMaster.tTerminal", "TmwIPTerm"));
             }
         }
 

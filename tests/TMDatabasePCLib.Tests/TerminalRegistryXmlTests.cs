@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using IXSALIA.Industrial.Timemaster.Common;
 using Xunit;
 
@@ -36,6 +37,29 @@ namespace TMDatabasePCLib.Tests
         }
 
         [Fact]
+        public void LoadingWhileTheRegistryIsWrittenSeesTheWholeFile()
+        {
+            using (TempAppData appData = new TempAppData())
+            {
+                DeviceTerminalIDClass registry = TwoTerminals();
+                registry.WriteToXml(appData.RegistryFile);
+                Thread writer = new Thread(() =>
+                {
+                    for (int i = 0; i < 300; i++)
+                    {
+                        registry.WriteToXml(appData.RegistryFile);
+                    }
+                });
+                writer.Start();
+                while (writer.IsAlive)
+                {
+                    Assert.Equal(registry, DeviceTerminalIDClass.LoadNewFromXml());
+                }
+                Assert.True(File.Exists(appData.RegistryFile));
+            }
+        }
+
+        [Fact]
         public void TerminalFlashFolderComesFirst()
         {
             using (TempAppData appData = new TempAppData())
@@ -58,6 +82,7 @@ namespace TMDatabasePCLib.Tests
                 Assert.False(DeviceTerminalIDClass.CheckConsistency());
                 DeviceTerminalIDClass loaded = DeviceTerminalIDClass.LoadNewFromXml();
                 Assert.Null(loaded.AssignedIds);
+                Assert.True(DeviceTerminalIDClass.EntryHasChangedForTerminal(new DeviceTerminalIDItem { UniqueDeviceId = "499001" }));
                 Assert.Equal(0, loaded.DecryptedCustomerID);
                 Assert.Null(DeviceTerminalIDClass.ReadFromXml(appData.RegistryFile));
             }

@@ -140,7 +140,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
         public static bool EntryHasChangedForTerminal(DeviceTerminalIDItem terminalItem)
         {
             DeviceTerminalIDClass origClass = DeviceTerminalIDClass.LoadFromXml();
-            DeviceTerminalIDItem[] origItems = origClass.AssignedIds;
+            DeviceTerminalIDItem[] origItems = origClass.AssignedIds ?? new DeviceTerminalIDItem[0];
             foreach(DeviceTerminalIDItem origItem in origItems)
             {
                 if(origItem.UniqueDeviceId.Equals(terminalItem.UniqueDeviceId))
@@ -366,7 +366,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
         /// <returns>Null, falls es einen Xml-Fehler bzw. E/A Fehler gab, sonst der Pfad.</returns>
         public string WriteToXml()
         {
-            lock (this)
+            lock (lockobj)
             {
                 try
                 {
@@ -395,7 +395,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
         /// <returns>False, falls es einen Xml-Fehler bzw. E/A Fehler gab, sonst true.</returns>
         public bool WriteToXml(string filePath)
         {
-            lock (this)
+            lock (lockobj)
             {
                 try
                 {
@@ -494,7 +494,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
 
 
                             table.PrimaryKey = new DataColumn[] { ds.Tables["tTerminal"].Columns["uniqueDeviceID"] };
-                            DeviceTerminalIDItem[] savedIds = assignedIds;
+                            DeviceTerminalIDItem[] savedIds = assignedIds ?? new DeviceTerminalIDItem[0];
 
                             foreach (DataRow row in table.Rows)
                             {
