@@ -1291,7 +1291,8 @@ namespace TMDatabasePCLib
                     // If the drop fails but the login can no longer be found, the drop counts as a
                     // success. The "exists or unknown" check makes a login that cannot be
                     // determined count as a failure.
-                    if (DatabasePCUtils.DatabaseLoginTimemasterExistsOrCanNotBeDetermined(out errorMessage))
+                    string checkMessage;
+                    if (DatabasePCUtils.DatabaseLoginTimemasterExistsOrCanNotBeDetermined(out checkMessage))
                     {
                         return false;
                     }

@@ -564,6 +564,12 @@ sealed class Session
     public NpgsqlTransaction Transaction => transaction;
     public Server Server => server;
     public string LoginName => login;
+    /// <summary>Whether the login holds this session and its client has not closed it.</summary>
+    public bool HeldBy(string name)
+    {
+        try { return !closed && pg != null && login == name.ToLowerInvariant() && !(client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0); }
+        catch (ObjectDisposedException) { return false; }
+    }
     public bool IsAdmin => isAdmin;
     public bool InTransaction => transaction != null;
     public void Use(string database, TdsWriter w) => UseDatabase(database, w);

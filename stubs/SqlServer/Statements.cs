@@ -26,6 +26,8 @@ static class Statements
             case "ALTER LOGIN": AlterLogin(session, s); return true;
             case "DROP LOGIN":
                 RoleMustExist(session, s[2].Text, $"Cannot drop the login '{s[2].Text}', because it does not exist or you do not have permission.");
+                if (session.Server.Sessions.Values.Any(other => other != session && other.HeldBy(s[2].Text)))
+                    throw new TdsException(15434, $"Could not drop login '{s[2].Text}' as the user is currently logged in.");
                 Execute(session, "DROP ROLE " + Role(s[2].Text));
                 return true;
             case "CREATE USER": CreateUser(session, s); return true;

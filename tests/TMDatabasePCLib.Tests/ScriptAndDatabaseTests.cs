@@ -142,8 +142,15 @@ namespace TMDatabasePCLib.Tests
         {
             Server.NewTmwIPTerm();
             string message;
+            // a session of the login keeps the login, and so the database
+            using (SqlConnection loggedIn = new SqlConnection(DatabasePCConnection.ServerConnectionString))
+            {
+                loggedIn.Open();
+                Assert.False(DatabasePCUtils.DeleteDatabase(out message));
+                Assert.True(DatabasePCUtils.CheckDatabaseExists("TmwIPTerm"));
+            }
             // an open connection on the database does not keep it
-            SqlConnection open = new SqlConnection(DatabasePCConnection.ServerConnectionString);
+            SqlConnection open = new SqlConnection(DatabasePCConnection.TmwIPTermDatabaseConnectionString);
             open.Open();
 
             Assert.True(DatabasePCUtils.DeleteDatabase(out message));
