@@ -1261,6 +1261,7 @@ namespace TMDatabasePCLib
             catch (Exception ex)
             {
                 Logger.AddExceptionToLog(ex);
+                errorMessage = ex.Message;
                 return false;
             }
         }

@@ -38,7 +38,7 @@ namespace TMDatabasePCLib
                 // Execute each SQL statement with its own SqlCommand
                 foreach (string cmdText in commands)
                 {
-                    SqlCommand sqlComm = new SqlCommand();
+                    using SqlCommand sqlComm = new SqlCommand();
                     sqlComm.Connection = sqlConn;
                     sqlComm.CommandType = CommandType.Text;
                     sqlComm.CommandText = cmdText;
