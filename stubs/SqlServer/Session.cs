@@ -563,7 +563,6 @@ sealed class Session
     public NpgsqlConnection Pg => pg;
     public NpgsqlTransaction Transaction => transaction;
     public Server Server => server;
-    public string LoginName => login;
     /// <summary>Whether the login holds this session and its client has not closed it.</summary>
     public bool HeldBy(string name)
     {
