@@ -1719,7 +1719,7 @@ namespace TMDatabasePCLib
                 {
                     using (SqlCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = "SELECT Value FROM " + DatabasePCConnection.ServerSchemaName + ".tSettings WHERE ValueKey = " + 1;
+                        cmd.CommandText = "SELECT Value FROM " + DatabasePCConnection.ServerSchemaName + ".tSettings WHERE ValueKey = " + DatabaseConstants.ValueKeyCustomerId;
                         object result = cmd.ExecuteScalar();
 
                         if ((result != null) && (result != DBNull.Value))
@@ -1743,7 +1743,7 @@ namespace TMDatabasePCLib
 
         public string GetMasterPWFromDatabase()
         {
-            return GetSettingFromDB(5);
+            return GetSettingFromDB(DatabaseConstants.ValueKeyPasswordMaster);
         }
 
         private string GetString(SqlDataReader reader, int i)
@@ -1763,9 +1763,9 @@ namespace TMDatabasePCLib
             return new IXSALIA.Industrial.Timemaster.Common.Passwords
             {
                 Master = GetMasterPWFromDatabase(),
-                Settings = GetSettingFromDB(2),
-                Super = GetSettingFromDB(3),
-                Tableau = GetSettingFromDB(4)
+                Settings = GetSettingFromDB(DatabaseConstants.ValueKeyPasswordSettings),
+                Super = GetSettingFromDB(DatabaseConstants.ValueKeyPasswordSuper),
+                Tableau = GetSettingFromDB(DatabaseConstants.ValueKeyPasswordTableau)
             };
         }
 
@@ -1775,7 +1775,7 @@ namespace TMDatabasePCLib
 
             try
             {
-                attendanceStatusReset = GetSettingFromDB(6);
+                attendanceStatusReset = GetSettingFromDB(DatabaseConstants.ValueKeyAttendanceStatusResetMidnight);
             }
             catch (Exception ex)
             {
@@ -1791,7 +1791,7 @@ namespace TMDatabasePCLib
 
             try
             {
-                showAttendanceStatus = GetSettingFromDB(8);
+                showAttendanceStatus = GetSettingFromDB(DatabaseConstants.ValueKeyShowAttendanceStatus);
             }
             catch (Exception ex)
             {
@@ -1807,7 +1807,7 @@ namespace TMDatabasePCLib
 
             try
             {
-                disableStaffInfoButton = GetSettingFromDB(9);
+                disableStaffInfoButton = GetSettingFromDB(DatabaseConstants.ValueKeyDisableStaffInfoButton);
             }
             catch (Exception ex)
             {
@@ -1823,7 +1823,7 @@ namespace TMDatabasePCLib
 
             try
             {
-                enableDetailedHolidayPage = GetSettingFromDB(12);
+                enableDetailedHolidayPage = GetSettingFromDB(DatabaseConstants.ValueKeyEnableDetailedHolidayPage);
             }
             catch (Exception ex)
             {
@@ -1839,7 +1839,7 @@ namespace TMDatabasePCLib
 
             try
             {
-                lastAttendanceStatusReset = GetSettingFromDB(7);
+                lastAttendanceStatusReset = GetSettingFromDB(DatabaseConstants.ValueKeyLastAttendanceStatusReset);
             }
             catch (Exception ex)
             {
@@ -1931,66 +1931,66 @@ namespace TMDatabasePCLib
 
         public void UpdateMasterPassword(string pwMaster)
         {
-            StoreSettingInDB(pwMaster, 5);
+            StoreSettingInDB(pwMaster, DatabaseConstants.ValueKeyPasswordMaster);
         }
 
         public void StorePasswordsInDB(string pwSuper, string pwTableau, string pwSettings)
         {
-            StoreSettingInDB(pwSettings, 2);
-            StoreSettingInDB(pwSuper, 3);
-            StoreSettingInDB(pwTableau, 4);
+            StoreSettingInDB(pwSettings, DatabaseConstants.ValueKeyPasswordSettings);
+            StoreSettingInDB(pwSuper, DatabaseConstants.ValueKeyPasswordSuper);
+            StoreSettingInDB(pwTableau, DatabaseConstants.ValueKeyPasswordTableau);
         }
 
         public void StoreCustomerIDInDB(string customerID)
         {
-            StoreSettingInDB(customerID, 1);
+            StoreSettingInDB(customerID, DatabaseConstants.ValueKeyCustomerId);
         }
 
         public void StoreSettingsInDB(string pwSuper, string pwTableau, string pwSettings, bool attendanceStatusResetMidnight)
         {
             StorePasswordsInDB(pwSuper, pwTableau, pwSettings);
-            StoreSettingInDB(attendanceStatusResetMidnight.ToString(), 6);
+            StoreSettingInDB(attendanceStatusResetMidnight.ToString(), DatabaseConstants.ValueKeyAttendanceStatusResetMidnight);
         }
 
         public void StoreSettingsInDB(string pwSuper, string pwTableau, string pwSettings, bool attendanceStatusResetMidnight, bool showAttendanceStatus)
         {
             StoreSettingsInDB(pwSuper, pwTableau, pwSettings, attendanceStatusResetMidnight);
-            StoreSettingInDB(showAttendanceStatus.ToString(), 8);
+            StoreSettingInDB(showAttendanceStatus.ToString(), DatabaseConstants.ValueKeyShowAttendanceStatus);
         }
 
         public void StoreSettingsInDB(string pwSuper, string pwTableau, string pwSettings, bool attendanceStatusResetMidnight, bool showAttendanceStatus, bool disableStaffInfoButton)
         {
             StoreSettingsInDB(pwSuper, pwTableau, pwSettings, attendanceStatusResetMidnight, showAttendanceStatus);
-            StoreSettingInDB(disableStaffInfoButton.ToString(), 9);
+            StoreSettingInDB(disableStaffInfoButton.ToString(), DatabaseConstants.ValueKeyDisableStaffInfoButton);
         }
 
         public void StoreSettingsInDB(string pwSuper, string pwTableau, string pwSettings, bool attendanceStatusResetMidnight, bool showAttendanceStatus, bool disableStaffInfoButton, bool enableDetailedHolidayPage)
         {
             StoreSettingsInDB(pwSuper, pwTableau, pwSettings, attendanceStatusResetMidnight, showAttendanceStatus, disableStaffInfoButton);
-            StoreSettingInDB(enableDetailedHolidayPage.ToString(), 12);
+            StoreSettingInDB(enableDetailedHolidayPage.ToString(), DatabaseConstants.ValueKeyEnableDetailedHolidayPage);
         }
 
         public void StoreLastAttendanceStatusResetInDb(DateTime timeStamp)
         {
             // Wandlung ohne Shortdate-Einstellungen in üblicher Form
             System.Globalization.DateTimeFormatInfo dateTimeFormatDE = new System.Globalization.CultureInfo("de-DE", false).DateTimeFormat;
-            StoreSettingInDB(timeStamp.ToString(dateTimeFormatDE), 7);
+            StoreSettingInDB(timeStamp.ToString(dateTimeFormatDE), DatabaseConstants.ValueKeyLastAttendanceStatusReset);
         }
 
         public void StoreWebSynchronizationOptionsInDb(IXSALIA.Industrial.Timemaster.Common.WebSynchronizationOptions webSynchronizationOptions)
         {
-            StoreSettingInDB(webSynchronizationOptions.ServerUrl, 10);
-            StoreSettingInDB(webSynchronizationOptions.IntervallDatabaseAccessInSeconds.ToString(), 11);
+            StoreSettingInDB(webSynchronizationOptions.ServerUrl, DatabaseConstants.ValueKeyWebSyncServerUrl);
+            StoreSettingInDB(webSynchronizationOptions.IntervallDatabaseAccessInSeconds.ToString(), DatabaseConstants.ValueKeyWebSyncIntervallDatabaseAccessInSeconds);
         }
 
         public void StoreWebSyncEnabledSettingInDb(bool enabled)
         {
-            StoreSettingInDB(enabled.ToString(), 13);
+            StoreSettingInDB(enabled.ToString(), DatabaseConstants.ValueKeyWebSyncEnabled);
         }
 
         public bool IsWebSyncEnabledInDb()
         {
-            string enableWebSynchronization = GetSettingFromDB(13);
+            string enableWebSynchronization = GetSettingFromDB(DatabaseConstants.ValueKeyWebSyncEnabled);
             return (!string.IsNullOrEmpty(enableWebSynchronization) && bool.Parse(enableWebSynchronization));
         }
 
@@ -2000,13 +2000,13 @@ namespace TMDatabasePCLib
 
             try
             {
-                string interval = GetSettingFromDB(11);
+                string interval = GetSettingFromDB(DatabaseConstants.ValueKeyWebSyncIntervallDatabaseAccessInSeconds);
                 if (!string.IsNullOrEmpty(interval))
                 {
                     webSyncOptions.IntervallDatabaseAccessInSeconds = int.Parse(interval);
                 }
 
-                string url = GetSettingFromDB(10);
+                string url = GetSettingFromDB(DatabaseConstants.ValueKeyWebSyncServerUrl);
                 if (!string.IsNullOrEmpty(url))
                 {
                     webSyncOptions.ServerUrl = url;
@@ -3861,7 +3861,7 @@ namespace TMDatabasePCLib
                     {
                         cmd.CommandType = CommandType.Text;
                         cmd.CommandText = "SELECT UpdateValue FROM " + DatabasePCConnection.ServerSchemaName + "." + "tSynchronization WHERE (UpdateKey = @UpdateIDManualKey)";
-                        cmd.Parameters.AddWithValue("@UpdateIDManualKey", 1);
+                        cmd.Parameters.AddWithValue("@UpdateIDManualKey", DatabaseConstants.UpdateIDManualKey);
                         object o = null;
                         try
                         {
@@ -4147,10 +4147,10 @@ namespace TMDatabasePCLib
         {
             return new IXSALIA.Industrial.Timemaster.Common.Passwords
             {
-                Master = GetSettingFromDatabase(5, dbConnection),
-                Settings = GetSettingFromDatabase(2, dbConnection),
-                Super = GetSettingFromDatabase(3, dbConnection),
-                Tableau = GetSettingFromDatabase(4, dbConnection),
+                Master = GetSettingFromDatabase(DatabaseConstants.ValueKeyPasswordMaster, dbConnection),
+                Settings = GetSettingFromDatabase(DatabaseConstants.ValueKeyPasswordSettings, dbConnection),
+                Super = GetSettingFromDatabase(DatabaseConstants.ValueKeyPasswordSuper, dbConnection),
+                Tableau = GetSettingFromDatabase(DatabaseConstants.ValueKeyPasswordTableau, dbConnection),
             };
         }
 

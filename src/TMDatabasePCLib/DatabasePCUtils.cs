@@ -1195,7 +1195,7 @@ namespace TMDatabasePCLib
                     using (SqlCommand sqlCommand = sqlConnection.CreateCommand())
                     {
                         sqlCommand.CommandText = "INSERT INTO " + DatabasePCConnection.ServerSchemaName + ".tSynchronization (UpdateKey, UpdateValue)" + "VALUES (@updateIDManualKey, @updateIDManualValue)";
-                        sqlCommand.Parameters.AddWithValue("@updateIDManualKey", 1);
+                        sqlCommand.Parameters.AddWithValue("@updateIDManualKey", DatabaseConstants.UpdateIDManualKey);
                         sqlCommand.Parameters.AddWithValue("@updateIDManualValue", 0);
                         sqlCommand.ExecuteNonQuery();
                     }
