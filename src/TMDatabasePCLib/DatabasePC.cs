@@ -2194,30 +2194,30 @@ namespace TMDatabasePCLib
                 using (SqlDataAdapter adapterStaffMasterData = GetAdapterAllStaffMasterData())
                 {
                     DataTable table = data.Tables.Add("tStaffMasterData");
-                    adapterStaffMasterData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                    adapterStaffMasterData.FillSchema(table, System.Data.SchemaType.Source);
                     adapterStaffMasterData.Fill(table);
                     using (SqlDataAdapter adapterAssignedMedia = GetAdapterAllAssignedMedia())
                     {
                         table = data.Tables.Add("tAssignedMedia");
-                        adapterAssignedMedia.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                        adapterAssignedMedia.FillSchema(table, System.Data.SchemaType.Source);
                         adapterAssignedMedia.Fill(table);
                         
                         using (SqlDataAdapter adapterPermissions = GetAdapterAllPermissions())
                         {
                             table = data.Tables.Add("tPermissions");
-                            adapterPermissions.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                            adapterPermissions.FillSchema(table, System.Data.SchemaType.Source);
                             adapterPermissions.Fill(table);
                             
                             using (SqlDataAdapter adapterAttendanceStatus = GetAdapterAllAttendanceStatus())
                             {
                                 table = data.Tables.Add("tAttendanceStatus");
-                                adapterAttendanceStatus.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                                adapterAttendanceStatus.FillSchema(table, System.Data.SchemaType.Source);
                                 adapterAttendanceStatus.Fill(table);
 
                                 using (SqlDataAdapter adapterStaffInfoData = GetAdapterAllStaffInfo())
                                 {
                                     table = data.Tables.Add("tStaffInfoData");
-                                    adapterStaffInfoData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                                    adapterStaffInfoData.FillSchema(table, System.Data.SchemaType.Source);
                                     adapterStaffInfoData.Fill(table);
 
                                     foreach (DataTable removeTable in data.Tables)
@@ -2495,27 +2495,27 @@ namespace TMDatabasePCLib
             using (SqlDataAdapter adapterStaffMasterData = GetAdapterAllStaffMasterData())
             {
                 DataTable table = data.Tables.Add("tStaffMasterData");
-                adapterStaffMasterData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                adapterStaffMasterData.FillSchema(table, System.Data.SchemaType.Source);
                 adapterStaffMasterData.Fill(table);
                 using (SqlDataAdapter adapterAssignedMedia = GetAdapterAllAssignedMedia())
                 {
                     table = data.Tables.Add("tAssignedMedia");
-                    adapterAssignedMedia.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                    adapterAssignedMedia.FillSchema(table, System.Data.SchemaType.Source);
                     adapterAssignedMedia.Fill(table);
                     using (SqlDataAdapter adapterPermissions = GetAdapterAllPermissions())
                     {
                         table = data.Tables.Add("tPermissions");
-                        adapterPermissions.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                        adapterPermissions.FillSchema(table, System.Data.SchemaType.Source);
                         adapterPermissions.Fill(table);
                         using (SqlDataAdapter adapterAttendanceStatus = GetAdapterAllAttendanceStatus())
                         {
                             table = data.Tables.Add("tAttendanceStatus");
-                            adapterAttendanceStatus.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                            adapterAttendanceStatus.FillSchema(table, System.Data.SchemaType.Source);
                             adapterAttendanceStatus.Fill(table);
                             using (SqlDataAdapter adapterStaffInfoData = GetAdapterAllStaffInfo())
                             {
                                 table = data.Tables.Add("tStaffInfoData");
-                                adapterStaffInfoData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                                adapterStaffInfoData.FillSchema(table, System.Data.SchemaType.Source);
                                 adapterStaffInfoData.Fill(table);
 
                                 table = data.Tables["tStaffMasterData"];
@@ -2773,7 +2773,7 @@ namespace TMDatabasePCLib
             using (SqlDataAdapter adapterStaffMasterData = GetAdapterAllStaffMasterData())
             {
                 DataTable table = data.Tables.Add("tStaffMasterData");
-                adapterStaffMasterData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                adapterStaffMasterData.FillSchema(table, System.Data.SchemaType.Source);
                 adapterStaffMasterData.Fill(table);
 
                 table = data.Tables["tStaffMasterData"];
@@ -2826,28 +2826,28 @@ namespace TMDatabasePCLib
             using (SqlDataAdapter adapterStaffMasterData = GetAdapterAllStaffMasterData())
             {
                 DataTable table = data.Tables.Add("tStaffMasterData");
-                adapterStaffMasterData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                adapterStaffMasterData.FillSchema(table, System.Data.SchemaType.Source);
                 adapterStaffMasterData.Fill(table);
                 using (SqlDataAdapter adapterAssignedMedia = GetAdapterAllAssignedMedia())
                 {
                     table = data.Tables.Add("tAssignedMedia");
-                    adapterAssignedMedia.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                    adapterAssignedMedia.FillSchema(table, System.Data.SchemaType.Source);
                     adapterAssignedMedia.Fill(table);
                     using (SqlDataAdapter adapterPermissions = GetAdapterAllPermissions())
                     {
                         table = data.Tables.Add("tPermissions");
-                        adapterPermissions.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                        adapterPermissions.FillSchema(table, System.Data.SchemaType.Source);
                         adapterPermissions.Fill(table);
                         using (SqlDataAdapter adapterAttendanceStatus = GetAdapterAllAttendanceStatus())
                         {
                             table = data.Tables.Add("tAttendanceStatus");
-                            adapterAttendanceStatus.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                            adapterAttendanceStatus.FillSchema(table, System.Data.SchemaType.Source);
                             adapterAttendanceStatus.Fill(table);
 
                             using (SqlDataAdapter adapterStaffInfoData = GetAdapterAllStaffInfo())
                             {
                                 table = data.Tables.Add("tStaffInfoData");
-                                adapterStaffInfoData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                                adapterStaffInfoData.FillSchema(table, System.Data.SchemaType.Source);
                                 adapterStaffInfoData.Fill(table);
 
                                 foreach (DataTable removeTable in data.Tables)
@@ -2894,7 +2894,7 @@ namespace TMDatabasePCLib
                 using (SqlDataAdapter adapterStaffInfo = GetAdapterAllStaffInfo())
                 {
                     DataTable table = data.Tables.Add("tStaffInfoData");
-                    adapterStaffInfo.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                    adapterStaffInfo.FillSchema(table, System.Data.SchemaType.Source);
                     adapterStaffInfo.Fill(table);
 
                     DataRow row;
@@ -3453,7 +3453,7 @@ namespace TMDatabasePCLib
             using (SqlDataAdapter adapterTerminalTextData = GetAdapterAllTerminalTextData())
             {
                 DataTable table = data.Tables.Add("tTerminalText");
-                adapterTerminalTextData.FillSchema((System.Data.DataTable)table, System.Data.SchemaType.Source);
+                adapterTerminalTextData.FillSchema(table, System.Data.SchemaType.Source);
                 result = adapterTerminalTextData.Fill(table);
 
                 foreach (DataRow row in table.Rows)

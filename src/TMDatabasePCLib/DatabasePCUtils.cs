@@ -263,7 +263,7 @@ namespace TMDatabasePCLib
                         SqlCommand sqlCommand = sqlConnection.CreateCommand();
                         sqlCommand.CommandType = CommandType.Text;
                         sqlCommand.CommandText = "SELECT COUNT(*) FROM sys.database_role_members, sys.database_principals WHERE member_principal_id = principal_id and name = @loginName and member_principal_id IN (SELECT member_principal_id FROM sys.database_role_members, sys.database_principals WHERE role_principal_id = principal_id and name = 'db_owner')";
-                        sqlCommand.Parameters.AddWithValue("@loginName", (object)DatabasePCConnection.ServerLoginUsername ?? string.Empty);
+                        sqlCommand.Parameters.AddWithValue("@loginName", DatabasePCConnection.ServerLoginUsername ?? string.Empty);
                         int num = (int)sqlCommand.ExecuteScalar();
                         return num > 0;
                     }
@@ -1441,8 +1441,8 @@ namespace TMDatabasePCLib
             {
                 foreach (DataTable table in databaseSet.Tables)
                 {
-                  IXSALIA.Logging.Logger.AddToLog(String.Format("DB: Start Table {0}", (object)table.TableName));
-                  IXSALIA.Logging.Logger.AddToLog(String.Format("DB: End Table {0}", (object)table.TableName));
+                  IXSALIA.Logging.Logger.AddToLog(String.Format("DB: Start Table {0}", table.TableName));
+                  IXSALIA.Logging.Logger.AddToLog(String.Format("DB: End Table {0}", table.TableName));
                 }
             }
             catch (Exception ex)
