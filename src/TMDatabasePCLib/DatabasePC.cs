@@ -428,8 +428,7 @@ namespace TMDatabasePCLib
                         object o = cmd.ExecuteScalar();
                         try
                         {
-                            int i = (int)o;
-                            result = (((int)o == 0) ? false : true);
+                            result = (int)o != 0;
                         }
                         catch
                         {

@@ -264,8 +264,7 @@ namespace TMDatabasePCLib
                         sqlCommand.CommandType = CommandType.Text;
                         sqlCommand.CommandText = "SELECT COUNT(*) FROM sys.database_role_members, sys.database_principals WHERE member_principal_id = principal_id and name = @loginName and member_principal_id IN (SELECT member_principal_id FROM sys.database_role_members, sys.database_principals WHERE role_principal_id = principal_id and name = 'db_owner')";
                         sqlCommand.Parameters.AddWithValue("@loginName", DatabasePCConnection.ServerLoginUsername ?? string.Empty);
-                        int num = (int)sqlCommand.ExecuteScalar();
-                        return num > 0;
+                        return (int)sqlCommand.ExecuteScalar() > 0;
                     }
                     catch (Exception ex)
                     {
@@ -506,8 +505,7 @@ namespace TMDatabasePCLib
                         SqlCommand sqlCommand = sqlConnection.CreateCommand();
                         sqlCommand.CommandType = CommandType.Text;
                         sqlCommand.CommandText = "SELECT COUNT(*) FROM fn_my_permissions(NULL, 'SERVER') WHERE permission_name = 'ALTER ANY LOGIN'";
-                        int num = (int)sqlCommand.ExecuteScalar();
-                        return num == 1;
+                        return (int)sqlCommand.ExecuteScalar() == 1;
                     }
                     catch (Exception ex)
                     {
@@ -542,8 +540,7 @@ namespace TMDatabasePCLib
                         SqlCommand sqlCommand = sqlConnection.CreateCommand();
                         sqlCommand.CommandType = CommandType.Text;
                         sqlCommand.CommandText = "SELECT COUNT(*) FROM fn_my_permissions(NULL, 'DATABASE') WHERE permission_name = 'ALTER ANY USER'";
-                        int num = (int)sqlCommand.ExecuteScalar();
-                        return num == 1;
+                        return (int)sqlCommand.ExecuteScalar() == 1;
                     }
                     catch (Exception ex)
                     {
@@ -774,8 +771,7 @@ namespace TMDatabasePCLib
                             SqlCommand sqlCommand = sqlConnection.CreateCommand();
                             sqlCommand.CommandText = "SELECT COUNT(*) FROM Information_Schema.Tables WHERE TABLE_NAME = @tableName";
                             sqlCommand.Parameters.AddWithValue("tableName", tableName);
-                            int num = (int)sqlCommand.ExecuteScalar();
-                            return num == 1;
+                            return (int)sqlCommand.ExecuteScalar() == 1;
                         }
                         catch (Exception ex)
                         {
@@ -1096,8 +1092,7 @@ namespace TMDatabasePCLib
             try
             {
                 connection.Open();
-                int result = DatabasePCUtils.CountNonTransferredBookings(connection, out errorMessage);
-                return result;
+                return DatabasePCUtils.CountNonTransferredBookings(connection, out errorMessage);
             }
             catch (Exception ex)
             {

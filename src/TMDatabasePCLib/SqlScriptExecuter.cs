@@ -90,7 +90,7 @@ namespace TMDatabasePCLib
 				var cleanCmd = cmd.Trim();
 				if (!string.IsNullOrEmpty(cleanCmd))
 				{
-					result.Add(cmd.Trim());
+					result.Add(cleanCmd);
 				}
 			} // foreach
 

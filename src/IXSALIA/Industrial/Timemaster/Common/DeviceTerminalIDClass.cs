@@ -126,7 +126,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
             {
                 using (Stream reader = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
-                    DeviceTerminalIDClass deviceTerminalIDClass = (DeviceTerminalIDClass)serializer.Deserialize(reader);
+                    serializer.Deserialize(reader);
                     return true;
                 }
             }
