@@ -1571,7 +1571,7 @@ namespace TMDatabasePCLib
         {
             if (BookingsExistInDatabaseOlderThan(dauer))
             {
-                int recordsafected = 0;
+                int recordsAffected = 0;
 
                 dbConnection.OpenServerConnection();
                 try
@@ -1586,20 +1586,20 @@ namespace TMDatabasePCLib
                     {
                         deleteBookingsOlderThanCmd.Parameters["@transferred"].Value = 1;
                     }
-                    recordsafected = deleteBookingsOlderThanCmd.ExecuteNonQuery();
+                    recordsAffected = deleteBookingsOlderThanCmd.ExecuteNonQuery();
 
-                    if (recordsafected > 0)
+                    if (recordsAffected > 0)
                     {
-                        IXSALIA.Logging.Logger.AddToLog(string.Format("{0} Zeitbuchungen gelöscht", recordsafected));
+                        IXSALIA.Logging.Logger.AddToLog(string.Format("{0} Zeitbuchungen gelöscht", recordsAffected));
                     }
 
-                    return recordsafected;
+                    return recordsAffected;
                 }
                 catch (Exception ex)
                 {
                     IXSALIA.Logging.Logger.AddExceptionToLog(ex);
 
-                    return recordsafected;
+                    return recordsAffected;
                 }
                 finally
                 {

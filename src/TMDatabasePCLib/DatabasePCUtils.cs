@@ -619,25 +619,25 @@ namespace TMDatabasePCLib
                         sqlCommand.CommandText = "sys.sp_helpfile";
                         using (SqlDataReader sqlDataReader = sqlCommand.ExecuteReader())
                         {
-                            string text = string.Empty;
+                            string path = string.Empty;
                             while (sqlDataReader.Read())
                             {
-                                text = sqlDataReader.GetString(2);
+                                path = sqlDataReader.GetString(2);
                                 // sp_helpfile returns the physical file name in column 2. The
                                 // directory is found by removing "master.mdf" from the path of the
                                 // master data file. If no row contains that name, an empty string
                                 // is returned, and the callers then combine an empty directory
                                 // with the file name.
-                                if (text.Contains("master.mdf"))
+                                if (path.Contains("master.mdf"))
                                 {
-                                    text = text.Replace("master.mdf", string.Empty);
+                                    path = path.Replace("master.mdf", string.Empty);
                                     break;
                                 }
-                                // The text is reset on every row that does not match, so only a
+                                // The path is reset on every row that does not match, so only a
                                 // master.mdf row can leave a non-empty result.
-                                text = string.Empty;
+                                path = string.Empty;
                             }
-                            return text;
+                            return path;
                         }
                     }
                     catch (Exception ex)
@@ -660,8 +660,8 @@ namespace TMDatabasePCLib
 
         public static bool CheckDatabaseExists(string databaseName)
         {
-            string text;
-            return CheckDatabaseExists(databaseName, out text);
+            string errorMessage;
+            return CheckDatabaseExists(databaseName, out errorMessage);
         }
 
         public static bool CheckDatabaseExists(string databaseName, out string errorMessage)
@@ -735,10 +735,10 @@ namespace TMDatabasePCLib
                     {
                         while (sqlDataReader.Read())
                         {
-                            string @string = sqlDataReader.GetString(0);
+                            string name = sqlDataReader.GetString(0);
                             // The comparison is ordinal and case-sensitive, unlike the timemaster
                             // login checks, which ignore case.
-                            if (@string.Equals(databaseName))
+                            if (name.Equals(databaseName))
                             {
                                 result = true;
                                 break;
@@ -847,8 +847,8 @@ namespace TMDatabasePCLib
         /// </summary>
         public static bool CreateDatabase()
         {
-            string text;
-            bool result = CreateDatabase(null, null, out text);
+            string errorMessage;
+            bool result = CreateDatabase(null, null, out errorMessage);
 
             // remove the script files after creation
             File.Delete(FilenameCreateDatabaseSqlScript);
@@ -1030,7 +1030,7 @@ namespace TMDatabasePCLib
         public static bool DeleteDatabase(out string errorMessage)
         {
             errorMessage = null;
-            bool flag = true;
+            bool result = true;
             try
             {
                 using (SqlConnection sqlConnection = new SqlConnection(DatabasePCConnection.CreateDatabaseConnectionString))
@@ -1038,29 +1038,29 @@ namespace TMDatabasePCLib
                     sqlConnection.Open();
                     try
                     {
-                        string text;
-                        if (DatabasePCUtils.CheckIsTimemasterLoginWithWrongCredentialsExisting(out text))
+                        string checkMessage;
+                        if (DatabasePCUtils.CheckIsTimemasterLoginWithWrongCredentialsExisting(out checkMessage))
                         {
-                            if (!string.IsNullOrEmpty(text))
+                            if (!string.IsNullOrEmpty(checkMessage))
                             {
-                                Logger.AddErrorToLog(text);
+                                Logger.AddErrorToLog(checkMessage);
                             }
                         }
                         else if (!DatabasePCUtils.DoDeleteLogin(sqlConnection, out errorMessage))
                         {
                             // A failed login drop that leaves no error message, meaning the login
                             // was already gone, still counts as success.
-                            flag = (errorMessage == null);
+                            result = (errorMessage == null);
                         }
                         if (DatabasePCUtils.CheckDatabaseExists(sqlConnection, DatabasePCConnection.ServerDatabaseName, out errorMessage))
                         {
                             // The database is only dropped if everything so far has succeeded,
                             // because of short-circuit evaluation.
-                            flag = flag && DatabasePCUtils.DoDeleteDatabase(sqlConnection, out errorMessage);
+                            result = result && DatabasePCUtils.DoDeleteDatabase(sqlConnection, out errorMessage);
                         }
                         else
                         {
-                            flag &= (errorMessage == null);
+                            result &= (errorMessage == null);
                         }
                         if (errorMessage != null)
                         {
@@ -1077,9 +1077,9 @@ namespace TMDatabasePCLib
             {
                 errorMessage = ex.Message;
                 Logger.AddExceptionToLog(ex);
-                flag = false;
+                result = false;
             }
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -1205,19 +1205,19 @@ namespace TMDatabasePCLib
         private static int CreateDatabaseAndTables()
         {
             SqlScriptExecuter sqlScriptExecuter = new SqlScriptExecuter(DatabasePCConnection.CreateDatabaseConnectionString);
-            int num = sqlScriptExecuter.Execute(FilenameCreateDatabaseSqlScript);
+            int commandCount = sqlScriptExecuter.Execute(FilenameCreateDatabaseSqlScript);
             // The flag is set only when the script reports a positive count; a script that runs
             // but reports 0 leaves the database counted as not created.
-            databaseCreated = (num > 0);
-            return num;
+            databaseCreated = (commandCount > 0);
+            return commandCount;
         }
 
         private static int CreateDatabaseAndTables(string sqlString)
         {
             SqlScriptExecuter sqlScriptExecuter = new SqlScriptExecuter(DatabasePCConnection.CreateDatabaseConnectionString);
-            int num = sqlScriptExecuter.ExecuteSQLString(sqlString);
-            databaseCreated = (num > 0);
-            return num;
+            int commandCount = sqlScriptExecuter.ExecuteSQLString(sqlString);
+            databaseCreated = (commandCount > 0);
+            return commandCount;
         }
 
         private static int CreateStoredProcedures()
